@@ -1,0 +1,9 @@
+using System;
+
+namespace PetaPoco
+{
+    public interface IMapper2 : IMapper
+    {
+        Func<object,object> GetFromDbConverter(Type DestType, Type SourceType);
+    }
+}
