@@ -86,7 +86,7 @@ namespace Lanvodex.Connector.Commands
           }
           catch (Exception)
           {
-            SheerResponse.Alert(Translate.Text("Failed to delete file from Lanvodex, it may have been already deleted."));
+            SheerResponse.Alert(Sitecore.Globalization.Translate.Text("Failed to delete file from Lanvodex, it may have been already deleted."));
           }
         }
 

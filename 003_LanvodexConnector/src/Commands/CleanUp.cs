@@ -45,12 +45,12 @@ namespace Lanvodex.Connector.Commands
           translator = profile.GetTranslator();
         }
 
-        SheerResponse.Alert(Translate.Text("All translation data removed."));
+        SheerResponse.Alert(Sitecore.Globalization.Translate.Text("All translation data removed."));
       }
       catch (Exception ex)
       {
         LanvodexLogger.Log.Error("Lanvodex data cleanup failed", ex);
-        SheerResponse.Alert(Translate.Text("Lanvodex data cleanup failed. See log for more details."));
+        SheerResponse.Alert(Sitecore.Globalization.Translate.Text("Lanvodex data cleanup failed. See log for more details."));
       }
     }
   }

@@ -11,7 +11,7 @@ namespace Lanvodex.Connector.Model
     using Lanvodex.Api.File;
     using Lanvodex.Api.Job;
     using Lanvodex.Api.Project;
-    using Configuration;
+    using Lanvodex.Connector.Configuration;
     using Translation;
     using Callback;
 

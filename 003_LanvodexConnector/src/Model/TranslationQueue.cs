@@ -47,7 +47,7 @@ namespace Lanvodex.Connector.Model
 
     public TranslationQueue()
     {
-      this.db = new Database("SitecoreLocalization");
+      this.db = new PetaPoco.Database("SitecoreLocalization");
     }
 
     public TranslationQueue(IDatabase db)

@@ -37,7 +37,7 @@ namespace Lanvodex.Connector.Remote.Content
                     LanvodexLogger.Log.Info($"Websocket disconnected: {this.remoteClient.ProjectId}. Reason: Authentication Error.");
                     clientService.DisconnectClient(this.remoteClient);
                     break;
-                case DisconnectReason.DisconnectedByPeer:
+                case DisconnectReason.ServerEnforcedDisconnect:
                     LanvodexLogger.Log.Info($"Websocket disconnected: {this.remoteClient.ProjectId}. Reason: Server-enforced disconnect.");
                     clientService.DisconnectClient(this.remoteClient);
                     break;

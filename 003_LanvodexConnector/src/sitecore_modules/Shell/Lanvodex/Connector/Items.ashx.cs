@@ -74,7 +74,7 @@ namespace Lanvodex.Connector.sitecore_modules.Shell.Lanvodex.Connector
 
     private void Initialize()
     {
-      var database = Database.GetDatabase("master");
+      var database = Sitecore.Data.Database.GetDatabase("master");
       var allLanguages = LanguageManager.GetLanguages(database);
       foreach (var language in allLanguages)
       {
