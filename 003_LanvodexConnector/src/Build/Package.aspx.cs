@@ -31,7 +31,7 @@ namespace Lanvodex.Connector.Build
             using (new SecurityDisabler())
             {
                 // Package generation runs in the shell site context.
-                Context.SetActiveSite("shell");
+                Sitecore.Context.SetActiveSite("shell");
                 LanvodexLogger.Log.Info("BUILD: GeneratePackage started");
 
                 // Each call gets its own processing context. An exception from any call ends the

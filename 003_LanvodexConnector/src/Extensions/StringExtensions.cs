@@ -8,7 +8,7 @@ namespace Lanvodex.Connector.Extensions
 {
     public static class StringExtensions
     {
-        public static string ReplaceString(string str, string oldValue, string newValue, StringComparison comparison)
+        public static string ReplaceString(this string str, string oldValue, string newValue, StringComparison comparison)
         {
             StringBuilder sb = new StringBuilder();
 
@@ -28,7 +28,7 @@ namespace Lanvodex.Connector.Extensions
             return sb.ToString();
         }
 
-        public static string CalculateMd5Hash(string input)
+        public static string CalculateMd5Hash(this string input)
         {
             MD5 md5 = MD5.Create();
             byte[] inputBytes = Encoding.ASCII.GetBytes(input);
