@@ -1,0 +1,22 @@
+CREATE TABLE IF NOT EXISTS TranslationQueue (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    FileUri NVARCHAR(255),
+    ItemId NVARCHAR(38),
+    Path NVARCHAR(1024),
+    SourceLanguage NVARCHAR(16),
+    SourceDatabase NVARCHAR(32),
+    Status NVARCHAR(16),
+    TargetLanguage NVARCHAR(16),
+    PercentComplete INT NOT NULL DEFAULT 0,
+    WordCount INT NOT NULL DEFAULT 0,
+    Created DATETIME,
+    Updated DATETIME,
+    LastModified DATETIME,
+    Revision NVARCHAR(64),
+    MediaContent BIT NOT NULL DEFAULT 0,
+    LastError NVARCHAR(4000),
+    Locked BIT NOT NULL DEFAULT 0,
+    Submitted DATETIME,
+    SubmittedBy NVARCHAR(256),
+    Applied DATETIME NULL
+);
