@@ -22,7 +22,7 @@ namespace Lanvodex.Connector.Diagnostics
         private const string JsonContentType = "application/json";
         private const string ChannelName = "sitecore";
 
-        private readonly string PostStatusUrl = "https://api.lanvodex.com/updates/status";
+        private readonly string PostStatusUrl = Sitecore.Configuration.Settings.GetSetting("Lanvodex.Connector.CloudLoggerUrl", "https://api.lanvodex.com/updates/status");
 
         /// <summary>
         /// Read once per process and stamped into the context of every record.
