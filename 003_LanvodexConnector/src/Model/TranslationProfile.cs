@@ -258,12 +258,12 @@ namespace Lanvodex.Connector.Model
         
         public virtual BatchApiClient GetUploader()
         {
-            return new BatchApiClient(GetAuthClient(), ProjectId, CallbackUrl) { ApiClientUid = clientId, ApiGatewayUrl = ApiUrl };
+            return new ResilientApiClient(GetAuthClient(), ProjectId, CallbackUrl) { ApiClientUid = clientId, ApiGatewayUrl = ApiUrl };
         }
 
         public virtual BatchApiClient GetMediaUploader()
         {
-            return new BatchApiClient(GetAuthClient(), MediaProjectId, CallbackUrl) { ApiClientUid = clientId, ApiGatewayUrl = ApiUrl };
+            return new ResilientApiClient(GetAuthClient(), MediaProjectId, CallbackUrl) { ApiClientUid = clientId, ApiGatewayUrl = ApiUrl };
         }
 
         public virtual FileApiClient GetTranslator()
