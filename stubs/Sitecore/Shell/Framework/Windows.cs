@@ -8,13 +8,14 @@ namespace Sitecore.Shell.Framework
     {
         public static void RunApplication(string name)
         {
-            if (Factory.GetDatabase("core").Items["/sitecore/content/Applications/" + name] == null)
+            var application = Factory.GetDatabase("core").Items["/sitecore/content/Applications/" + name];
+            if (application == null)
             {
                 SheerResponse.Alert("Application not found: " + name);
                 return;
             }
 
-            SheerResponse.Record("runApplication", "/sitecore/shell/Applications/" + name + ".aspx");
+            SheerResponse.Record("runApplication", application["Url"]);
         }
     }
 }
