@@ -1,6 +1,6 @@
 // Stand-in for the host CMS's config reader: reads App_Config/Include/*.config of a web root in name order
 // into settings, pipelines (a processor may say patch:before/after="*[@type='...']"), commands, event handlers,
-// scheduled agents and the nodes Factory builds objects from.
+// scheduled agents (a later agent of the same type and method replaces the earlier one) and the nodes Factory builds objects from.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -90,6 +90,7 @@ namespace Sitecore.Configuration
                 case "scheduling":
                     foreach (var agent in elements.Where(e => e.Name == "agent"))
                     {
+                        Agents.RemoveAll(a => a.Instance.GetType() == Type.GetType(agent.GetAttribute("type"), true) && a.Method == Method(agent, "Execute"));
                         Agents.Add(new ScheduledAgent(Factory.CreateObject(agent), Method(agent, "Execute"), TimeSpan.Parse(agent.GetAttribute("interval"))));
                     }
 
