@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# ./run.sh test   installs what is missing, builds every project and runs the tests
+# ./run.sh test   installs what is missing, builds every project, starts the servers and runs the tests
 # ./run.sh start  builds and starts the site (the CMS stand-in) with the connector and the cloud stand-in in the
 #                 background (logs and pids in .run/; no Ctrl-C needed), prints their URLs
 # ./run.sh stop   stops them (start stops a running pair first)
@@ -55,30 +55,33 @@ wait_for() {
   echo "$2 did not answer at $1; see .run/$2.log" >&2; exit 1
 }
 
+start() {
+  install
+  dotnet build Lanvodex.sln --no-restore
+  dotnet build stubs/LanvodexServer/LanvodexServer.csproj
+  stop
+  site
+  stubs/LanvodexServer/tls.sh "$PWD/.run/tls"
+  LANVODEX_PORT=$cloud_port LANVODEX_CERT=.run/tls/cert.pem LANVODEX_KEY=.run/tls/key.pem OPENSSL_CONF=$PWD/.run/tls/openssl.cnf \
+    nohup dotnet stubs/LanvodexServer/bin/Debug/net10.0/LanvodexServer.dll > .run/cloud.log 2>&1 &
+  echo $! > .run/cloud.pid
+  nohup mono .run/site/bin/SitecoreHost.exe .run/site "http://localhost:$site_port/" > .run/site.log 2>&1 &
+  echo $! > .run/site.pid
+  wait_for "https://localhost:$cloud_port/" cloud
+  wait_for "http://localhost:$site_port/" site
+  echo "site:  http://localhost:$site_port/  (users sitecore\\admin:admin, sitecore\\client:client; log .run/site.log)"
+  echo "cloud: https://localhost:$cloud_port/  (log .run/cloud.log)"
+  echo "stop:  $0 stop"
+}
+
 case "${1:-test}" in
   test)
-    install
-    dotnet build Lanvodex.sln --no-restore
-    dotnet test tests/Lanvodex.Tests/Lanvodex.Tests.csproj --no-build
+    start
+    trap stop EXIT
+    LANVODEX_SITE_URL=http://localhost:$site_port LANVODEX_CLOUD_URL=https://localhost:$cloud_port \
+      dotnet test tests/Lanvodex.Tests/Lanvodex.Tests.csproj --no-build
     ;;
-  start)
-    install
-    dotnet build Lanvodex.sln --no-restore
-    dotnet build stubs/LanvodexServer/LanvodexServer.csproj
-    stop
-    site
-    stubs/LanvodexServer/tls.sh "$PWD/.run/tls"
-    LANVODEX_PORT=$cloud_port LANVODEX_CERT=.run/tls/cert.pem LANVODEX_KEY=.run/tls/key.pem OPENSSL_CONF=$PWD/.run/tls/openssl.cnf \
-      nohup dotnet stubs/LanvodexServer/bin/Debug/net10.0/LanvodexServer.dll > .run/cloud.log 2>&1 &
-    echo $! > .run/cloud.pid
-    nohup mono .run/site/bin/SitecoreHost.exe .run/site "http://localhost:$site_port/" > .run/site.log 2>&1 &
-    echo $! > .run/site.pid
-    wait_for "https://localhost:$cloud_port/" cloud
-    wait_for "http://localhost:$site_port/" site
-    echo "site:  http://localhost:$site_port/  (users sitecore\\admin:admin, sitecore\\client:client; log .run/site.log)"
-    echo "cloud: https://localhost:$cloud_port/  (log .run/cloud.log)"
-    echo "stop:  $0 stop"
-    ;;
+  start) start ;;
   stop) stop ;;
   *) echo "usage: $0 test|start|stop   (start runs both servers in the background; stop ends them)"; exit 2 ;;
 esac

@@ -101,6 +101,11 @@ namespace SitecoreHost
 
             Sitecore.Context.SetActiveSite(context.Request.Path.StartsWith("/sitecore", StringComparison.OrdinalIgnoreCase) ? "shell" : "website");
             CorePipeline.Run("httpRequestBegin", new HttpRequestArgs(), false);
+            var handler = Routes.Find(context.Request);
+            if (handler != null)
+            {
+                context.RemapHandler(handler);
+            }
         }
     }
 }

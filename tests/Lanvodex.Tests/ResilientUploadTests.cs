@@ -45,6 +45,7 @@ namespace Lanvodex.Tests
         [Fact]
         public void AThrottledUploadIsRetriedAndOtherErrorsAreNot()
         {
+            Site.Configure();
             var file = Path.GetTempFileName();
             File.WriteAllText(file, "<items/>");
 
