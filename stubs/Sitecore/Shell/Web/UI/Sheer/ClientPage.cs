@@ -26,7 +26,16 @@ namespace Sitecore.Web.UI.Sheer
 
         public void Start(object obj, string methodName, NameValueCollection parameters)
         {
-            this.Run(new ClientPipelineArgs(obj, methodName, parameters));
+            // An answer posted with the message (__RESULT) runs the method again as the postback that WaitForPostBack waits for.
+            var args = new ClientPipelineArgs(obj, methodName, parameters);
+            var result = this.ClientRequest.Form["__RESULT"];
+            if (result != null)
+            {
+                args.IsPostBack = true;
+                args.Result = result;
+            }
+
+            this.Run(args);
         }
 
         public void Continue(ClientPipelineArgs args, string result)
