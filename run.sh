@@ -6,7 +6,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
-site_port=${LANVODEX_SITE_PORT:-5080} cloud_port=${LANVODEX_CLOUD_PORT:-5443}
+site_port=${LANVODEX_SITE_PORT:-5080} cloud_port=${LANVODEX_CLOUD_PORT:-5443} run=${LANVODEX_RUN:-.run}
 
 install() {
   if ! command -v mono >/dev/null || ! command -v sqlite3 >/dev/null || [ ! -d /usr/lib/mono/4.5/Facades ] || ! dpkg -s ca-certificates-mono >/dev/null 2>&1; then
@@ -18,11 +18,11 @@ install() {
 
 stop() {
   for name in site cloud; do
-    if [ -f ".run/$name.pid" ]; then
-      pid=$(cat ".run/$name.pid")
+    if [ -f "$run/$name.pid" ]; then
+      pid=$(cat "$run/$name.pid")
       kill "$pid" 2>/dev/null || true
       for _ in $(seq 50); do kill -0 "$pid" 2>/dev/null || break; sleep 0.2; done
-      rm -f ".run/$name.pid"
+      rm -f "$run/$name.pid"
     fi
   done
 }
@@ -32,7 +32,7 @@ ports() { # copies $1 to $2 with the default ports 5080/5443 replaced by the cho
 }
 
 site() {
-  local root=.run/site
+  local root=$run/site
   rm -rf "$root/bin" "$root/App_Config" "$root/sitecore modules" "$root/App_Data/items"
   mkdir -p "$root/bin" "$root/App_Config/Include" "$root/sitecore modules/Shell" "$root/App_Data/items/master" "$root/App_Data/items/core" "$root/temp"
   for d in 00*/bin/Debug/net48 stubs/SitecoreHost/bin/Debug/net48; do cp "$d"/*.dll "$root/bin/"; done
@@ -52,7 +52,7 @@ site() {
 
 wait_for() {
   for _ in $(seq 120); do curl -sk -o /dev/null "$1" && return; sleep 0.5; done
-  echo "$2 did not answer at $1; see .run/$2.log" >&2; exit 1
+  echo "$2 did not answer at $1; see $run/$2.log" >&2; exit 1
 }
 
 start() {
@@ -63,14 +63,14 @@ start() {
   site
   stubs/LanvodexServer/tls.sh "$PWD/.run/tls"
   LANVODEX_PORT=$cloud_port LANVODEX_CERT=.run/tls/cert.pem LANVODEX_KEY=.run/tls/key.pem OPENSSL_CONF=$PWD/.run/tls/openssl.cnf \
-    nohup dotnet stubs/LanvodexServer/bin/Debug/net10.0/LanvodexServer.dll > .run/cloud.log 2>&1 &
-  echo $! > .run/cloud.pid
-  nohup mono .run/site/bin/SitecoreHost.exe .run/site "http://localhost:$site_port/" > .run/site.log 2>&1 &
-  echo $! > .run/site.pid
+    nohup dotnet stubs/LanvodexServer/bin/Debug/net10.0/LanvodexServer.dll > $run/cloud.log 2>&1 &
+  echo $! > $run/cloud.pid
+  nohup mono $run/site/bin/SitecoreHost.exe $run/site "http://localhost:$site_port/" > $run/site.log 2>&1 &
+  echo $! > $run/site.pid
   wait_for "https://localhost:$cloud_port/" cloud
   wait_for "http://localhost:$site_port/" site
-  echo "site:  http://localhost:$site_port/  (users sitecore\\admin:admin, sitecore\\client:client; log .run/site.log)"
-  echo "cloud: https://localhost:$cloud_port/  (log .run/cloud.log)"
+  echo "site:  http://localhost:$site_port/  (users sitecore\\admin:admin, sitecore\\client:client; log $run/site.log)"
+  echo "cloud: https://localhost:$cloud_port/  (log $run/cloud.log)"
   echo "stop:  $0 stop"
 }
 
@@ -78,7 +78,7 @@ case "${1:-test}" in
   test)
     start
     trap stop EXIT
-    LANVODEX_SITE_URL=http://localhost:$site_port LANVODEX_CLOUD_URL=https://localhost:$cloud_port \
+    LANVODEX_SITE_URL=http://localhost:$site_port LANVODEX_CLOUD_URL=https://localhost:$cloud_port LANVODEX_RUN=$run \
       dotnet test tests/Lanvodex.Tests/Lanvodex.Tests.csproj --no-build
     ;;
   start) start ;;

@@ -17,6 +17,11 @@ namespace Lanvodex.Tests
         private static bool configured;
 
         /// <summary>
+        /// The started site's web root (run.sh assembles it under LANVODEX_RUN, .run by default).
+        /// </summary>
+        public static string WebRoot => System.IO.Path.Combine(QueueDatabase.Root, Environment.GetEnvironmentVariable("LANVODEX_RUN") ?? ".run", "site");
+
+        /// <summary>
         /// Reads the started site's includes into this process, so the connector's code run here (its logger
         /// among it) uses this machine's addresses.
         /// </summary>
@@ -26,7 +31,7 @@ namespace Lanvodex.Tests
             {
                 if (!configured)
                 {
-                    Sitecore.Configuration.ConfigReader.Load(System.IO.Path.Combine(QueueDatabase.Root, ".run", "site"));
+                    Sitecore.Configuration.ConfigReader.Load(WebRoot);
                     configured = true;
                 }
             }
