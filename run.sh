@@ -47,6 +47,7 @@ site() {
     for f in 00*/Items/$db/*.xml stubs/SitecoreHost/Data/$db/*.xml; do ports "$f" "$root/App_Data/items/$db/${f%%/*}_${f##*/}"; done
   done
   cp stubs/SitecoreHost/Data/users.xml "$root/App_Data/"
+  mkdir -p "$root/App_Data/packages" && cp 003_LanvodexConnector/App_Data/packages/*.xml "$root/App_Data/packages/"
   [ -f "$root/App_Data/Lanvodex.db" ] || sqlite3 "$root/App_Data/Lanvodex.db" < 003_LanvodexConnector/Database/TranslationQueue.sql
 }
 

@@ -93,11 +93,14 @@ api.MapPost("/batches", (HttpContext c, BatchBody b) =>
 
 api.MapPost("/batches/{batchUid}/file", (HttpContext c, string batchUid, FileBody b) =>
 {
-    if (!P(c).Batches.TryGetValue(batchUid, out var batch))
+    // A batch of one project of the account takes files of its other projects too (media files go to the media project).
+    var batch = Store.Data.projects.Where(p => p.accountUid == P(c).accountUid).Select(p => p.Batches.GetValueOrDefault(batchUid)).FirstOrDefault(x => x != null);
+    if (batch == null)
         return Error(404, $"Batch {batchUid} not found");
     if (string.IsNullOrEmpty(b.fileUri) || b.content == null)
         return Error(400, "fileUri and content are required");
     batch.Files[b.fileUri] = b;
+    batch.Targets[b.fileUri] = P(c);
     return Results.Json(new { });
 });
 
@@ -109,8 +112,9 @@ api.MapPost("/batches/{batchUid}/execute", (HttpContext c, string batchUid) =>
     job.Authorized |= batch.Authorize;
     foreach (var b in batch.Files.Values)
     {
-        if (!P(c).Files.TryGetValue(b.fileUri, out var file))
-            P(c).Files[b.fileUri] = file = new CloudFile { Uri = b.fileUri };
+        var target = batch.Targets[b.fileUri];
+        if (!target.Files.TryGetValue(b.fileUri, out var file))
+            target.Files[b.fileUri] = file = new CloudFile { Uri = b.fileUri };
         (file.Type, file.Content, file.CallbackUrl) = (b.fileType, Convert.FromBase64String(b.content), batch.CallbackUrl);
         foreach (var locale in b.localeIds ?? new string[0])
             file.Locales[locale] = new LocaleState { Authorized = batch.Authorize && b.authorize };

@@ -44,6 +44,7 @@ namespace LanvodexServer
         public string Uid, JobUid, CallbackUrl;
         public bool Authorize;
         public readonly Dictionary<string, FileBody> Files = new Dictionary<string, FileBody>();
+        public readonly Dictionary<string, Project> Targets = new Dictionary<string, Project>();
     }
 
     public class CloudFile

@@ -49,6 +49,7 @@ namespace SitecoreHost
                     ItemFiles.Load(Database.GetDatabase(name), Directory.GetFiles(Path.Combine(root, "App_Data", "items", name), "*.xml").OrderBy(f => f, StringComparer.Ordinal).ToArray());
                 }
 
+                MediaHandler.WriteIcons(root);
                 var users = new XmlDocument();
                 users.Load(Path.Combine(root, "App_Data", "users.xml"));
                 foreach (XmlElement user in users.SelectNodes("/users/user"))

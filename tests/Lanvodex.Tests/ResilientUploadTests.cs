@@ -20,7 +20,10 @@ namespace Lanvodex.Tests
         /// </summary>
         private static (string url, Task<int> calls) Serve(params int[] statuses)
         {
-            var port = 5600 + new System.Random().Next(300);
+            var free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://localhost:{port}/");
             listener.Start();

@@ -17,9 +17,26 @@ namespace Lanvodex.Tests
         private static bool configured;
 
         /// <summary>
+        /// The checkout the tests run in.
+        /// </summary>
+        public static string Root
+        {
+            get
+            {
+                var dir = new System.IO.DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+                while (!System.IO.File.Exists(System.IO.Path.Combine(dir.FullName, "Lanvodex.sln")))
+                {
+                    dir = dir.Parent;
+                }
+
+                return dir.FullName;
+            }
+        }
+
+        /// <summary>
         /// The started site's web root (run.sh assembles it under LANVODEX_RUN, .run by default).
         /// </summary>
-        public static string WebRoot => System.IO.Path.Combine(QueueDatabase.Root, Environment.GetEnvironmentVariable("LANVODEX_RUN") ?? ".run", "site");
+        public static string WebRoot => System.IO.Path.Combine(Root, Environment.GetEnvironmentVariable("LANVODEX_RUN") ?? ".run", "site");
 
         /// <summary>
         /// Reads the started site's includes into this process, so the connector's code run here (its logger

@@ -29,6 +29,12 @@ namespace Lanvodex.Connector.Events
                 return;
             }
 
+            if (parameter.TemplateID == ModuleConstants.ProfileTemplateId)
+            {
+                var profile = new TranslationProfile(parameter);
+                profile.GetAuditTrail().LogProfileDeletion(parameter, profile);
+            }
+
             var queue = new TranslationQueue();
             var translationJobItems = queue.GetAllItems(parameter.ID).ToList();
             

@@ -97,7 +97,7 @@ namespace Lanvodex.Connector.Model
 
           if (queuedItemsList.Any())
           {
-            var fileUri = queuedItemsList.OrderByDescending(x => x.Created).First().FileUri;
+            var fileUri = queuedItemsList.Where(x => !x.MediaContent).OrderByDescending(x => x.Created).First().FileUri;
 
             queuedItem = GetItemWithFileUri(item, fileUri, sourceLanguage, targetLanguage);
           }

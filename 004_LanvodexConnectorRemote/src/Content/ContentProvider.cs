@@ -122,7 +122,7 @@ namespace Lanvodex.Connector.Remote.Content
 		{
 			Uri url;
             var settings = new ModuleSettings();
-			if (!Uri.TryCreate(Uri.UnescapeDataString(resourceUrl), UriKind.Absolute, out url))
+			if (!Uri.TryCreate(Uri.UnescapeDataString(resourceUrl), UriKind.Absolute, out url) || resourceUrl.StartsWith("/"))
 			{
 				url = new Uri(string.Format("{0}{1}", settings.ServerUrl, Uri.UnescapeDataString(resourceUrl)));
 

@@ -45,7 +45,7 @@ namespace Sitecore
         {
             get
             {
-                var principal = HttpContext.Current == null ? null : HttpContext.Current.User;
+                var principal = HttpContext.Current == null ? System.Threading.Thread.CurrentPrincipal : HttpContext.Current.User;
                 var user = principal as User;
                 if (user == null && principal != null && principal.Identity.IsAuthenticated && User.Exists(principal.Identity.Name))
                 {

@@ -11,7 +11,7 @@ namespace Sitecore.IO
         {
             if (HostingEnvironment.IsHosted)
             {
-                return HostingEnvironment.MapPath(path);
+                return HostingEnvironment.MapPath(path) ?? Path.Combine(HostingEnvironment.ApplicationPhysicalPath, path.TrimStart('~', '/'));
             }
 
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.TrimStart('~', '/'));

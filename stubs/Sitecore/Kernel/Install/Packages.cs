@@ -1,5 +1,6 @@
 // Stand-in for the host CMS's packages. A definition file is <package><postStep>type</postStep><files><file>/bin/x.dll</file></files></package>;
-// the zip holds it as package.xml plus the listed files of the web root; installing runs the post step it names.
+// the zip holds it as package.xml plus the listed files of the web root; installing writes the files that differ (rewriting an
+// unchanged bin file would restart the site) and runs the post step it names.
 using System;
 using System.Collections.Specialized;
 using System.IO;
@@ -52,11 +53,16 @@ namespace Sitecore.Install
                 foreach (var entry in zip.Entries.Where(e => e.FullName != "package.xml"))
                 {
                     var target = FileUtil.MapPath("/" + entry.FullName);
-                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    var bytes = new MemoryStream();
                     using (var source = entry.Open())
-                    using (var file = File.Create(target))
                     {
-                        source.CopyTo(file);
+                        source.CopyTo(bytes);
+                    }
+
+                    if (!File.Exists(target) || !File.ReadAllBytes(target).SequenceEqual(bytes.ToArray()))
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(target));
+                        File.WriteAllBytes(target, bytes.ToArray());
                     }
                 }
             }

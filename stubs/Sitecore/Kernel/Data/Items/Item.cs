@@ -63,7 +63,7 @@ namespace Sitecore.Data.Items
             {
                 lock (this.Database.Sync)
                 {
-                    return this.Record.Children.ToList().Select(id => this.Database.GetItem(id, this.Language)).ToList();
+                    return this.Record.Children.ToList().Select(id => this.Database.GetItem(id, this.Language)).Where(i => i != null).ToList();
                 }
             }
         }

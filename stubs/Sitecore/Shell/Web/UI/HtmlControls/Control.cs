@@ -50,6 +50,14 @@ namespace Sitecore.Web.UI.HtmlControls
     public class Tabstrip : Control
     {
         public int Active { get; set; }
+
+        protected override void Render(HtmlTextWriter output)
+        {
+            this.BeginTag(output, "div");
+            output.Write("<input type=\"hidden\" name=\"" + this.ID + "\" value=\"" + this.Active + "\" />");
+            this.RenderChildren(output);
+            output.RenderEndTag();
+        }
     }
 
     public class Literal : Control
