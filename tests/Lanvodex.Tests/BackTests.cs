@@ -12,8 +12,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
-using Lanvodex.Api.Authentication;
-using Lanvodex.Api.File;
 using Lanvodex.Api.Model;
 using Lanvodex.Connector.Model;
 using Lanvodex.Connector.Transfer;
@@ -80,12 +78,7 @@ namespace Lanvodex.Tests
         // de-DE. Returns the fileUri once the cloud holds this upload (its phrases carry the item's new updated time).
         private static string Send(string itemId, bool sample = false)
         {
-            var job = sample ? "Workflow translations" : "Handbook translations";
-            if (!Api("/projects/content-project/jobs?jobName=" + Uri.EscapeDataString(job)).Contains(job))
-            {
-                Api("/projects/content-project/jobs", "{\"jobName\":\"" + job + "\"}");
-            }
-
+            Job(sample ? "Workflow translations" : "Handbook translations");
             var since = DateTime.UtcNow.AddSeconds(-1).ToString("yyyyMMdd'T'HHmmss'Z'");
             if (sample)
             {
@@ -95,6 +88,14 @@ namespace Lanvodex.Tests
             Site.Command(itemId, "item:workflow(command=" + (sample ? "{3BD11ED7-15E8-4E35-BAC7-4AD1A506019F}" : "{707CC16B-EAB8-4745-9025-28E9953807CA}") + ")");
             Until(() => Rows(itemId).Count == 2 && string.CompareOrdinal(Regex.Match(CloudFile((string)Rows(itemId)[0]["FileUri"]), "updated=\"(\\w+)\"").Groups[1].Value, since) >= 0, "uploaded");
             return (string)Rows(itemId)[0]["FileUri"];
+        }
+
+        private static void Job(string name)
+        {
+            if (!Api("/projects/content-project/jobs?jobName=" + Uri.EscapeDataString(name)).Contains(name))
+            {
+                Api("/projects/content-project/jobs", "{\"jobName\":\"" + name + "\"}");
+            }
         }
 
         private static string CloudFile(string fileUri)
@@ -283,6 +284,20 @@ namespace Lanvodex.Tests
         }
 
         [Fact]
+        public void TranslatedMediaIsWrittenIntoTheTargetLanguageVersion()
+        {
+            var cover = "{B70616E7-34D7-4D94-803D-F1F675075E85}";
+            var file = "?projectId=media-project&fileUri=" + Uri.EscapeDataString("/sitecore/media library/Images/Handbook-Cover_B70616E7_en.png");
+            Job("Handbook translations");
+            Site.Command(cover, "item:workflow(command={707CC16B-EAB8-4745-9025-28E9953807CA})");
+            Until(() => JArray.Parse(Site.Get(Site.Cloud + "/operator/files" + file, null)).Any(f => ((string)f["fileUri"]).Contains("Handbook-Cover") && f["locales"].Any(l => (string)l["localeId"] == "fr-FR" && !(bool)l["translated"])), "uploaded");
+
+            var bytes = Encoding.UTF8.GetBytes("translated cover " + Guid.NewGuid());
+            new WebClient().UploadData(Site.Cloud + "/operator/translate" + file + "&locale=fr-FR", bytes);
+            RunAgents(cover, () => Field(cover, "fr-FR", "Blob") == Convert.ToBase64String(bytes));
+        }
+
+        [Fact]
         public void CheckRetranslatedPushesOnlyRowsPublishedAfterTheirLastDownload()
         {
             var policies = "{6C0D3F2A-5B1E-4F7D-9A63-2E8B4C71D950}";
@@ -327,13 +342,7 @@ namespace Lanvodex.Tests
             public override TranslationProfile GetProfile(Item item) => Profile("connector-secret");
         }
 
-        // Its translator skips the profile's token cache: once System.Web's cache is touched here, the tests' App.config is not read.
-        private class Rules : TranslationProfile
-        {
-            public override FileApiClient GetTranslator() => new FileApiClient(new OAuthAuthenticationStrategy(new AuthApiClient(this.UserIdentifier, this.TokenSecret) { ApiGatewayUrl = this.ApiUrl }), this.ProjectId, null) { ApiGatewayUrl = this.ApiUrl };
-        }
-
-        private static TranslationProfile Profile(string secret) => new Rules
+        private static TranslationProfile Profile(string secret) => new TranslationProfile
         {
             ApiUrl = Site.Cloud, UserIdentifier = "connector-user", TokenSecret = secret, ProjectId = "content-project", Locales = new[] { new Locale { Name = "fr-FR", LanvodexLocale = "fr-FR" } }
         };
