@@ -12,6 +12,8 @@ fi
 if ! cmp -s "$dir/cert.pem" /usr/local/share/ca-certificates/lanvodex-localhost.crt; then
   cp "$dir/cert.pem" /usr/local/share/ca-certificates/lanvodex-localhost.crt
   update-ca-certificates >/dev/null 2>&1
+  # Mono's store takes a replaced certificate of the same file name only from a full sync.
+  cert-sync --quiet /etc/ssl/certs/ca-certificates.crt >/dev/null 2>&1
 fi
 cat > "$dir/openssl.cnf" <<'CNF'
 openssl_conf = openssl_init

@@ -75,6 +75,14 @@ namespace SitecoreHost
                 Chunk.Render(output, chunk, new CommandContext(item));
             }
 
+            foreach (var command in ConfigReader.Commands)
+            {
+                if (((Command)Activator.CreateInstance(Type.GetType(command.Value, true))).QueryState(new CommandContext(item)) != CommandState.Hidden)
+                {
+                    output.Write("<button data-command=\"" + command.Key + "\">" + command.Key + "</button>");
+                }
+            }
+
             output.Write("</div>");
             foreach (var field in item.Fields)
             {

@@ -93,6 +93,15 @@ namespace Lanvodex.Tests
         }
 
         [Fact]
+        public void RemoteCommandsShowOnlyForItemsOfAProfile()
+        {
+            Func<string, string> page = id => Site.Get("/sitecore/shell/Applications/Content Editor.aspx?id=" + Uri.EscapeDataString(id) + "&la=en");
+            Assert.Contains("data-command=\"remote:reconnect\"", page(Home));
+            Assert.Contains("data-command=\"lanvodex:send\"", page("{16C1BAFC-0879-49BA-9E65-95DDC62AB312}"));
+            Assert.DoesNotContain("data-command=\"remote:", page("{16C1BAFC-0879-49BA-9E65-95DDC62AB312}"));
+        }
+
+        [Fact]
         public void ServerDisconnectAndAuthenticationErrorCloseForGoodAndReconnectOpensAgain()
         {
             foreach (var pair in new[] { new[] { "disconnect", "Server-enforced disconnect." }, new[] { "authenticationError", "Authentication Error." } })
