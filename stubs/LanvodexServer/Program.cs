@@ -7,6 +7,8 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using LanvodexServer;
 
+// Requests run one at a time per project and block while they do, so the pool starts with threads enough for TLS handshakes.
+ThreadPool.SetMinThreads(64, 64);
 var builder = WebApplication.CreateBuilder(args);
 var config = builder.Configuration;
 Store.Load(config["LANVODEX_DATA"] ?? Path.Combine(AppContext.BaseDirectory, "data.json"));

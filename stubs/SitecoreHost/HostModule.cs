@@ -41,6 +41,8 @@ namespace SitecoreHost
 
         private static void Start(string root)
         {
+            // As IIS does, the pool starts with threads enough for requests that wait on the cloud.
+            ThreadPool.SetMinThreads(32, 32);
             try
             {
                 ConfigReader.Load(root);
