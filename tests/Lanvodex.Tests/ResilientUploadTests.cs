@@ -34,6 +34,7 @@ namespace Lanvodex.Tests
                     var context = listener.GetContext();
                     var body = System.Text.Encoding.UTF8.GetBytes(status == 200 ? "{}" : "{\"message\":\"Too many requests\"}");
                     context.Response.StatusCode = status;
+                    context.Response.KeepAlive = false;
                     context.Response.ContentLength64 = body.Length;
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
