@@ -78,7 +78,7 @@ namespace Lanvodex.Tests
         // de-DE. Returns the fileUri once the cloud holds this upload (its phrases carry the item's new updated time).
         private static string Send(string itemId, bool sample = false)
         {
-            Job(sample ? "Workflow translations" : "Handbook translations");
+            Site.Job(sample ? "Workflow translations" : "Handbook translations");
             var since = DateTime.UtcNow.AddSeconds(-1).ToString("yyyyMMdd'T'HHmmss'Z'");
             if (sample)
             {
@@ -88,14 +88,6 @@ namespace Lanvodex.Tests
             Site.Command(itemId, "item:workflow(command=" + (sample ? "{3BD11ED7-15E8-4E35-BAC7-4AD1A506019F}" : "{707CC16B-EAB8-4745-9025-28E9953807CA}") + ")");
             Until(() => Rows(itemId).Count == 2 && string.CompareOrdinal(Regex.Match(CloudFile((string)Rows(itemId)[0]["FileUri"]), "updated=\"(\\w+)\"").Groups[1].Value, since) >= 0, "uploaded");
             return (string)Rows(itemId)[0]["FileUri"];
-        }
-
-        private static void Job(string name)
-        {
-            if (!Api("/projects/content-project/jobs?jobName=" + Uri.EscapeDataString(name)).Contains(name))
-            {
-                Api("/projects/content-project/jobs", "{\"jobName\":\"" + name + "\"}");
-            }
         }
 
         private static string CloudFile(string fileUri)
@@ -138,13 +130,6 @@ namespace Lanvodex.Tests
         private static void Audited(string action, string path, string source = null) => Until(() => JArray.Parse(Site.Get(Site.Cloud + "/operator/audit?projectId=content-project", null))
             .Any(r => (string)r["actionType"] == action && (string)r["clientData"]["Path"] == path && (source == null || (string)r["clientData"]["Source"] == source)), action + " of " + path);
 
-        private static string Log()
-        {
-            using (var reader = new StreamReader(new FileStream(Path.Combine(Site.WebRoot, "..", "site.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                return reader.ReadToEnd();
-            }
-        }
 
         [Fact]
         public void AgentStoresProgressAppliesCompletedRowsAndFetchesRepublishedOnes()
@@ -158,10 +143,10 @@ namespace Lanvodex.Tests
             Assert.Equal("Pulled 100", Values(Tools, "de-DE", "Status", "PercentComplete"));
             Assert.Equal("Werkzeuge", Field(Tools, "de-DE", "Title"));
 
-            var log = Log().Length;
+            var log = Site.Log().Length;
             Translate(uri, "de-DE", "[Tools]", "[Werkzeugkiste]");
             RunAgents(Tools, () => Field(Tools, "de-DE", "Title") == "Werkzeugkiste");
-            Assert.Contains("Item should be downloaded again because published date was changed.", Log().Substring(log));
+            Assert.Contains("Item should be downloaded again because published date was changed.", Site.Log().Substring(log));
         }
 
         [Fact]
@@ -177,7 +162,7 @@ namespace Lanvodex.Tests
             Site.Get(german.Replace("CallbackToken=", "CallbackToken=wrong"), null);
             Site.Get(german.Replace("&locale=de-DE", string.Empty), null);
             Assert.Equal(before, Values(glossary, "de-DE", "Status", "Applied"));
-            Assert.Contains("Callback parameters missing, fileUri=\"" + uri + "\"", Log());
+            Assert.Contains("Callback parameters missing, fileUri=\"" + uri + "\"", Site.Log());
         }
 
         [Fact]
@@ -280,7 +265,7 @@ namespace Lanvodex.Tests
             var target = Regex.Match(Site.Command(safety, "lanvodex:preview(language=fr-FR)"), "rid=(\\{[^}]+\\})").Groups[1].Value;
             Assert.Contains("<h1>/sitecore/content/Manuel/Chapters/Safety</h1>", Site.Get(Editor + target + "&la=fr-FR"));
             Assert.Equal("Consignes {0728CEB2-4C14-4F4C-84F5-BE7CBDA80595}", Field(target, "fr-FR", "Title") + " " + Field(target, "fr-FR", "__Workflow state"));
-            Assert.Contains("Workflow Action translation cancelled as there is no suitable profile: itemPath=\"/sitecore/content/Manuel/Chapters/Safety\"", Log());
+            Assert.Contains("Workflow Action translation cancelled as there is no suitable profile: itemPath=\"/sitecore/content/Manuel/Chapters/Safety\"", Site.Log());
         }
 
         [Fact]
@@ -288,7 +273,7 @@ namespace Lanvodex.Tests
         {
             var cover = "{B70616E7-34D7-4D94-803D-F1F675075E85}";
             var file = "?projectId=media-project&fileUri=" + Uri.EscapeDataString("/sitecore/media library/Images/Handbook-Cover_B70616E7_en.png");
-            Job("Handbook translations");
+            Site.Job("Handbook translations");
             Site.Command(cover, "item:workflow(command={707CC16B-EAB8-4745-9025-28E9953807CA})");
             Until(() => JArray.Parse(Site.Get(Site.Cloud + "/operator/files" + file, null)).Any(f => ((string)f["fileUri"]).Contains("Handbook-Cover") && f["locales"].Any(l => (string)l["localeId"] == "fr-FR" && !(bool)l["translated"])), "uploaded");
 

@@ -28,7 +28,7 @@ namespace Lanvodex.Tests
         [Fact]
         public void ChannelOpensAtStartClosesOnDisconnectAndReopensBeforeAnUpload()
         {
-            Assert.Contains("Websocket connected projectId=content-project", SiteLog());
+            Assert.Contains("Websocket connected projectId=content-project", Site.Log());
             WaitFor(() => Connected("content-project"));
             Assert.Equal("Connected", Status());
             Assert.Contains("alert: Disconnected!", Site.Command(Home, "remote:disconnect"));
@@ -44,24 +44,20 @@ namespace Lanvodex.Tests
                 Save(RemoteSettings, "Enabled", string.Empty);
             }
 
-            var jobs = new JobApiClient(Auth(), "content-project");
-            if (!jobs.Get("Workflow translations").Any())
-            {
-                jobs.Create(new CreateJob { jobName = "Workflow translations" });
-            }
+            Site.Job("Workflow translations");
 
-            var length = SiteLog().Length;
+            var length = Site.Log().Length;
             Site.Command(RemotePage, "item:workflow(command={3BD11ED7-15E8-4E35-BAC7-4AD1A506019F})");
             try
             {
-                WaitFor(() => SiteLog().Substring(length).Contains("itemPath=\"/sitecore/content/Home/Remote-Page\" pushed"));
+                WaitFor(() => Site.Log().Substring(length).Contains("itemPath=\"/sitecore/content/Home/Remote-Page\" pushed"));
                 Assert.True(Connected("content-project"));
                 Assert.Equal("Connected", Status());
             }
             finally
             {
                 Save(RemotePage, "__Workflow state", "{3486365F-00C9-4527-9E54-4F66FFA52A20}");
-                Sql("DELETE FROM TranslationQueue WHERE ItemId IN " + RemoteItems);
+                Site.Sql("DELETE FROM TranslationQueue WHERE ItemId IN " + RemoteItems);
             }
         }
 
@@ -73,7 +69,7 @@ namespace Lanvodex.Tests
             Assert.Contains("<title>Remote-Page</title>", (string)html["body"]);
             Assert.Contains("<div class=\"field\" title=\"Title\">Remote page</div>", (string)html["body"]);
             Assert.Contains("<title>Remote-Page</title>", (string)Upload(Send("getHtml", Queue("{C2A95C89-6A5A-46E5-9E3D-F6D5D594FEDD}")))["body"]);
-            Sql("DELETE FROM TranslationQueue WHERE ItemId IN " + RemoteItems);
+            Site.Sql("DELETE FROM TranslationQueue WHERE ItemId IN " + RemoteItems);
 
             var rid = Send("getResource", "/?sc_itemid=" + Home + "&sc_lang=en");
             WaitFor(() => Uploads(rid).Contains("\"contentType\":\"text/html"));
@@ -106,9 +102,9 @@ namespace Lanvodex.Tests
         {
             foreach (var pair in new[] { new[] { "disconnect", "Server-enforced disconnect." }, new[] { "authenticationError", "Authentication Error." } })
             {
-                var length = SiteLog().Length;
+                var length = Site.Log().Length;
                 Send(pair[0], "-");
-                WaitFor(() => !Connected("content-project") && SiteLog().Substring(length).Contains("Websocket disconnected: content-project. Reason: " + pair[1]));
+                WaitFor(() => !Connected("content-project") && Site.Log().Substring(length).Contains("Websocket disconnected: content-project. Reason: " + pair[1]));
                 Assert.Contains("alert: Connected!", Site.Command(Home, "remote:reconnect"));
             }
         }
@@ -131,7 +127,7 @@ namespace Lanvodex.Tests
             finally
             {
                 Save(RemoteSettings, "Impersonated User", string.Empty);
-                Sql("DELETE FROM TranslationQueue WHERE ItemId IN " + RemoteItems);
+                Site.Sql("DELETE FROM TranslationQueue WHERE ItemId IN " + RemoteItems);
             }
         }
 
@@ -150,7 +146,7 @@ namespace Lanvodex.Tests
         public void CommandParserDispatchesEachCommandByItsExactNameAndReportsTheRestAsUnknown()
         {
             var handler = new Recorder();
-            var client = new CmsSdkClient(Auth(), "media-project") { ApiGatewayUrl = Site.Cloud };
+            var client = new CmsSdkClient(Site.Auth(), "media-project") { ApiGatewayUrl = Site.Cloud };
             client.OpenCommandChannel(handler);
             try
             {
@@ -170,8 +166,6 @@ namespace Lanvodex.Tests
                 client.Disconnect();
             }
         }
-
-        private static OAuthAuthenticationStrategy Auth() => new OAuthAuthenticationStrategy(new AuthApiClient("connector-user", "connector-secret") { ApiGatewayUrl = Site.Cloud });
 
         private static bool Connected(string projectId) => Site.Get(Site.Cloud + "/operator/connections", null).Contains("\"" + projectId + "\"");
 
@@ -198,28 +192,8 @@ namespace Lanvodex.Tests
         private static string Queue(string itemId)
         {
             var fileUri = "remote-" + Guid.NewGuid().ToString("N") + ".xml";
-            Sql("INSERT INTO TranslationQueue (FileUri, ItemId, SourceLanguage, Status) VALUES ('" + fileUri + "','" + itemId + "','en','New')");
+            Site.Sql("INSERT INTO TranslationQueue (FileUri, ItemId, SourceLanguage, Status) VALUES ('" + fileUri + "','" + itemId + "','en','New')");
             return fileUri;
-        }
-
-        private static void Sql(string sql)
-        {
-            var type = Type.GetType("Mono.Data.Sqlite.SqliteConnection, Mono.Data.Sqlite, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756", true);
-            using (var connection = (DbConnection)Activator.CreateInstance(type, "Data Source=" + Path.Combine(Site.WebRoot, "App_Data", "Lanvodex.db")))
-            {
-                connection.Open();
-                var command = connection.CreateCommand();
-                command.CommandText = sql;
-                command.ExecuteNonQuery();
-            }
-        }
-
-        private static string SiteLog()
-        {
-            using (var reader = new StreamReader(new FileStream(Path.Combine(Site.WebRoot, "..", "site.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                return reader.ReadToEnd();
-            }
         }
 
         private static string Status() => Regex.Match(Site.Get("/sitecore/shell/Applications/Content Editor.aspx?id=" + Uri.EscapeDataString(Home) + "&la=en"), "cloud-computing[^>]*><span class=\"header\">(\\w+)").Groups[1].Value;

@@ -75,7 +75,7 @@ namespace Lanvodex.Tests
             Assert.Equal(new[] { "This dialog may only be called from Content or Page Editor." }, root.Next());
             Assert.Equal("OptionsPage", root.Page);
 
-            Job(WorkflowJob);
+            Site.Job(WorkflowJob);
             var wizard = new Wizard(Send);
             wizard.Next();
             wizard.Next();
@@ -106,7 +106,7 @@ namespace Lanvodex.Tests
         [Fact]
         public void WorkflowSubmitSendsTheItemInTheActionsLanguagesToItsJob()
         {
-            Job(WorkflowJob);
+            Site.Job(WorkflowJob);
             var since = Now();
             Site.Command(Flow, Submit);
             Until(() => Regex.IsMatch(Rows(Flow, since), "^de-DE Pushed [^|]+\\|fr-FR Pushed [^|]+$"));
@@ -116,7 +116,7 @@ namespace Lanvodex.Tests
         [Fact]
         public void ExportedFileHoldsLinkTextAndTitleAsPhrasesAndLeavesOutExcludedFields()
         {
-            Job(WorkflowJob);
+            Site.Job(WorkflowJob);
             var since = Now();
             Site.Command(Flow, Submit);
             Until(() => Rows(Flow, since).Contains("fr-FR Pushed"));
@@ -153,31 +153,13 @@ namespace Lanvodex.Tests
 
         private static string Now() => DateTime.UtcNow.AddSeconds(-1).ToString("yyyy-MM-dd HH:mm:ss");
 
-        private static string Rows(string itemId, string since, string where = "MediaContent=0")
-        {
-            using (var connection = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
-            {
-                connection.ConnectionString = "Data Source=" + Site.WebRoot + "/App_Data/Lanvodex.db";
-                connection.Open();
-                var command = connection.CreateCommand();
-                command.CommandText = "SELECT group_concat(TargetLanguage || ' ' || Status || ' ' || SubmittedBy, '|') FROM (SELECT * FROM TranslationQueue WHERE ItemId='" + itemId +
-                    "' AND Submitted >= '" + since + "' AND Revision <> '' AND " + where + " ORDER BY TargetLanguage)";
-                return command.ExecuteScalar() as string ?? string.Empty;
-            }
-        }
+        private static string Rows(string itemId, string since, string where = "MediaContent=0") => Site.Sql(
+            "SELECT group_concat(TargetLanguage || ' ' || Status || ' ' || SubmittedBy, '|') FROM (SELECT * FROM TranslationQueue WHERE ItemId='" + itemId +
+            "' AND Submitted >= '" + since + "' AND Revision <> '' AND " + where + " ORDER BY TargetLanguage)").Single();
 
         private static JArray Cloud(string what) => JArray.Parse(Site.Get(Site.Cloud + "/operator/" + what, null));
 
         private static IEnumerable<JToken> Uploads(string job) => Cloud("audit").Where(a => (string)a["actionType"] == "UPLOAD" && (string)a["translationJobName"] == job);
-
-        private static void Job(string name)
-        {
-            var jobs = new JobApiClient(new OAuthAuthenticationStrategy(new AuthApiClient("connector-user", "connector-secret") { ApiGatewayUrl = Site.Cloud }), "content-project") { ApiGatewayUrl = Site.Cloud };
-            if (!jobs.Get(name).Any())
-            {
-                jobs.Create(new CreateJob { jobName = name, description = "test", dueDate = DateTime.UtcNow.AddDays(30).ToString("o"), targetLocaleIds = new List<string> { "fr-FR", "de-DE" } });
-            }
-        }
 
         private static T Until<T>(Func<T> get)
         {

@@ -1,7 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
+using Lanvodex.Api.Authentication;
+using Lanvodex.Api.Job;
+using Lanvodex.Api.Model;
 
 namespace Lanvodex.Tests
 {
@@ -82,6 +89,55 @@ namespace Lanvodex.Tests
             using (var client = Open(user))
             {
                 return Encoding.UTF8.GetString(client.UploadValues((pathAndQuery.StartsWith("https://") ? string.Empty : Url) + pathAndQuery.Replace(" ", "%20"), form));
+            }
+        }
+
+        /// <summary>
+        /// Runs SQL on the site's queue file; each row's values joined by '|'.
+        /// </summary>
+        public static List<string> Sql(string sql)
+        {
+            using (var connection = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
+            {
+                connection.ConnectionString = "Data Source=" + Path.Combine(WebRoot, "App_Data", "Lanvodex.db") + ";Default Timeout=10";
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = sql;
+                var rows = new List<string>();
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        rows.Add(string.Join("|", Enumerable.Range(0, reader.FieldCount).Select(reader.GetValue)));
+                    }
+                }
+
+                return rows;
+            }
+        }
+
+        /// <summary>
+        /// The site's log so far.
+        /// </summary>
+        public static string Log()
+        {
+            using (var reader = new StreamReader(new FileStream(Path.Combine(WebRoot, "..", "site.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        public static OAuthAuthenticationStrategy Auth() => new OAuthAuthenticationStrategy(new AuthApiClient("connector-user", "connector-secret") { ApiGatewayUrl = Cloud });
+
+        /// <summary>
+        /// Makes the job in the content project unless it is there (workflow actions send to a job that exists).
+        /// </summary>
+        public static void Job(string name)
+        {
+            var jobs = new JobApiClient(Auth(), "content-project");
+            if (!jobs.Get(name).Any())
+            {
+                jobs.Create(new CreateJob { jobName = name });
             }
         }
 

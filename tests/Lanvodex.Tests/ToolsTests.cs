@@ -39,27 +39,6 @@ namespace Lanvodex.Tests
         public static Dictionary<string, string> Children(string id) => Regex.Matches(Page(id), "id=([^&]+)&amp;la=en\">([^<]*)").Cast<Match>()
             .ToDictionary(m => Uri.UnescapeDataString(m.Groups[1].Value).ToUpperInvariant(), m => m.Groups[2].Value);
 
-        public static List<string> Sql(string sql)
-        {
-            using (var connection = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
-            {
-                connection.ConnectionString = "Data Source=" + Path.Combine(Site.WebRoot, "App_Data", "Lanvodex.db") + ";Default Timeout=10";
-                connection.Open();
-                var command = connection.CreateCommand();
-                command.CommandText = sql;
-                var rows = new List<string>();
-                using (var reader = command.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        rows.Add(string.Join("|", Enumerable.Range(0, reader.FieldCount).Select(reader.GetValue)));
-                    }
-                }
-
-                return rows;
-            }
-        }
-
         public static void Until(Func<bool> done)
         {
             for (var i = 0; i < 100 && !done(); i++)
@@ -70,27 +49,23 @@ namespace Lanvodex.Tests
             Assert.True(done());
         }
 
-        public static string Cloud(string path, string body, string token = "")
+        public static string Cloud(string path, string body)
         {
             using (var client = new WebClient { Encoding = Encoding.UTF8 })
             {
-                client.Headers["Authorization"] = "Bearer " + token;
                 client.Headers["Content-Type"] = "application/json";
                 return client.UploadString(Site.Cloud + path, body);
             }
         }
 
-        public static void Job(string name) => Cloud("/projects/content-project/jobs", "{\"jobName\":\"" + name + "\"}",
-            Regex.Match(Cloud("/auth/authenticate", "{\"userIdentifier\":\"connector-user\",\"userSecret\":\"connector-secret\"}"), "accessToken\":\"(\\w+)").Groups[1].Value);
-
         /// <summary>Submits the item in the sample workflow (its action uploads to "Workflow translations"); its pushed rows: Id|TargetLanguage|FileUri.</summary>
         public static List<string> Submit(string id)
         {
-            Job("Workflow translations");
+            Site.Job("Workflow translations");
             var query = "SELECT Id, TargetLanguage, FileUri FROM TranslationQueue WHERE ItemId='" + id + "' AND Status='Pushed' AND MediaContent=0 AND Submitted>='" + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             Run(id, "item:workflow(command={3BD11ED7-15E8-4E35-BAC7-4AD1A506019F})");
-            Until(() => Sql(query).Count == 2);
-            return Sql(query);
+            Until(() => Site.Sql(query).Count == 2);
+            return Site.Sql(query);
         }
 
         public static string CloudFiles => Site.Get(Site.Cloud + "/operator/files?projectId=content-project", null);
@@ -135,7 +110,7 @@ namespace Lanvodex.Tests
         {
             Shell.Submit(Shell.Bts);
             Assert.Contains("alert: All translation data removed.", Shell.Run(Shell.Home, "lanvodex:cleanup"));
-            Assert.Empty(Shell.Sql("SELECT Id FROM TranslationQueue"));
+            Assert.Empty(Site.Sql("SELECT Id FROM TranslationQueue"));
             Assert.Equal("[]", Shell.CloudFiles);
         }
 
@@ -175,10 +150,10 @@ namespace Lanvodex.Tests
             var leaf = Shell.Children(parents.Keys.First()).Keys.First();
             var fileUri = Shell.Submit(leaf)[0].Split('|')[2];
             Shell.Run(leaf, "item:moveto(target=" + parents.Keys.Last() + ")");
-            Assert.All(Shell.Sql("SELECT Path FROM TranslationQueue WHERE ItemId='" + leaf + "'"), p => Assert.Contains("/" + parents.Values.Last() + "/", p));
+            Assert.All(Site.Sql("SELECT Path FROM TranslationQueue WHERE ItemId='" + leaf + "'"), p => Assert.Contains("/" + parents.Values.Last() + "/", p));
             Assert.Contains(fileUri, Shell.CloudFiles);
             Shell.Run(leaf, "item:delete");
-            Assert.All(Shell.Sql("SELECT Status FROM TranslationQueue WHERE ItemId='" + leaf + "'"), s => Assert.Equal("Deleted", s));
+            Assert.All(Site.Sql("SELECT Status FROM TranslationQueue WHERE ItemId='" + leaf + "'"), s => Assert.Equal("Deleted", s));
             Assert.DoesNotContain(fileUri, Shell.CloudFiles);
             Shell.Run(root, "item:delete");
 
@@ -192,14 +167,14 @@ namespace Lanvodex.Tests
         public void TranslationStatusAppFiltersSortsPagesAndDownloadsRows()
         {
             var mark = Guid.NewGuid().ToString("N");
-            Shell.Sql("INSERT INTO TranslationQueue (ItemId, SourceLanguage, Path, TargetLanguage, Status, MediaContent, SubmittedBy) VALUES "
+            Site.Sql("INSERT INTO TranslationQueue (ItemId, SourceLanguage, Path, TargetLanguage, Status, MediaContent, SubmittedBy) VALUES "
                 + string.Join(",", new[] { "b', 'fr-FR", "a', 'fr-FR", "c', 'de-DE" }.Select(r => $"('x', 'en', '/{mark}/{r}', 'Waiting', 0, 'tools\\{mark}')")));
             Assert.Contains("<option value=\"tools\\" + mark + "\">", Site.Get(Shell.Module + "TranslationStatus.aspx", Site.Client));
             var query = Shell.Module + "Items.ashx?draw=3&length=1&orderby=1&path=" + mark + "&statuses[]=Waiting&languages[]=fr-FR&contentType[]=Content&submitters[]=tools%5C" + mark + "&start=";
             Assert.Matches("\"draw\":3,\"recordsTotal\":2,.*/b<", Site.Get(query + 0, Site.Client));
             Assert.Contains("/" + mark + "/a<", Site.Get(query + 1, Site.Client));
             Assert.Equal(string.Empty, Site.Get(query + 0, null));
-            Shell.Sql("DELETE FROM TranslationQueue WHERE Path LIKE '/" + mark + "/%'");
+            Site.Sql("DELETE FROM TranslationQueue WHERE Path LIKE '/" + mark + "/%'");
 
             var french = Shell.Submit(Shell.Bts).Single(r => r.Contains("|fr-FR|")).Split('|');
             var fileUri = "fileUri=" + Uri.EscapeDataString(french[2]);
@@ -245,7 +220,7 @@ namespace Lanvodex.Tests
         public void WebApiListsCloudJobsToClientUsersWithTheCorsHeader()
         {
             var name = Guid.NewGuid().ToString("N");
-            Shell.Job(name);
+            Site.Job(name);
             using (var client = new WebClient())
             {
                 client.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(Site.Client));

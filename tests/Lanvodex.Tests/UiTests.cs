@@ -17,11 +17,11 @@ namespace Lanvodex.Tests
         public UiTests()
         {
             var now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
-            Shell.Sql("INSERT INTO TranslationQueue (ItemId, Path, FileUri, SourceLanguage, SourceDatabase, TargetLanguage, Status, PercentComplete, SubmittedBy, Created) VALUES "
+            Site.Sql("INSERT INTO TranslationQueue (ItemId, Path, FileUri, SourceLanguage, SourceDatabase, TargetLanguage, Status, PercentComplete, SubmittedBy, Created) VALUES "
                 + $"('{Shell.Bts}', '/x', '{this.mark}', 'en', 'master', 'fr-FR', 'Pulled', 100, 'tools', '{now}'), ('{Shell.Bts}', '/x', '{this.mark}', 'en', 'master', 'de-DE', 'Waiting', 0, 'tools', '{now}')");
         }
 
-        public void Dispose() => Shell.Sql("DELETE FROM TranslationQueue WHERE FileUri='" + this.mark + "'");
+        public void Dispose() => Site.Sql("DELETE FROM TranslationQueue WHERE FileUri='" + this.mark + "'");
 
         private static string Part(string page, string name) => Regex.Match(page, "<div class=\"" + name + "\">.*?</div>(?=<div class=\"(gutter|ribbon|field))", RegexOptions.Singleline).Value;
 
