@@ -97,6 +97,9 @@ namespace Lanvodex.Tests
             Assert.Equal("Send", Picked(wizard, "-TranslateSubitems", "RelatedItems=None"));
             Assert.Equal("Send,Send/Part A,Send/Part B", Picked(wizard, "TranslateSubitems=1", "RelatedItems=None"));
             Assert.Equal("Send,Send-Related", Picked(wizard, "-TranslateSubitems", "RelatedItems=LinkDB"));
+            wizard = new Wizard("{51FE6B9F-7A11-4EE8-AA2B-01BF296BFDEA}");
+            wizard.Next();
+            Assert.Equal("About-Launch-Sitecore,About-Launch-Sitecore/Getting-Started,About-Launch-Sitecore/Building-the-Site", Picked(wizard, "TranslateSubitems=1", "RelatedItems=LinkDB"));
             wizard = new Wizard(Home);
             wizard.Next();
             Assert.Equal(",Glossary", Picked(wizard, "-TranslateSubitems", "RelatedItems=DataSource"));

@@ -39,7 +39,7 @@ namespace Lanvodex.Connector.Dialogs
                 }
             }
 
-            return items.Distinct().ToList();
+            return items.Distinct(new ItemComparer()).ToList();
         }
     }
 }
