@@ -210,6 +210,14 @@ namespace Lanvodex.Tests
             Assert.Equal("Deleted Deleted", string.Join(" ", Rows(drafts).Select(r => r["Status"])));
             Assert.DoesNotContain(uri, Site.Get(Site.Cloud + "/operator/files?projectId=content-project", null));
             Audited("CANCEL", "/sitecore/content/Handbook/Drafts");
+
+            var cover = "{B70616E7-34D7-4D94-803D-F1F675075E85}";
+            var png = "/sitecore/media library/Images/Handbook-Cover_B70616E7_en.png";
+            var since = DateTime.UtcNow.AddSeconds(-1);
+            Site.Command(cover, "item:workflow(command={707CC16B-EAB8-4745-9025-28E9953807CA})");
+            Until(() => JArray.Parse(Site.Get(Site.Cloud + "/operator/audit", null)).Any(r => (string)r["actionType"] == "UPLOAD" && (string)r["fileUri"] == png && (DateTime)r["actionTime"] >= since), "media uploaded");
+            Site.Command(cover, "lanvodex:cancel", "yes");
+            Assert.DoesNotContain(png, Site.Get(Site.Cloud + "/operator/files?projectId=media-project", null));
         }
 
         [Fact]

@@ -80,7 +80,7 @@ namespace Lanvodex.Connector.Commands
           {
             translationProfile.GetAuditTrail().LogCancel(item, group.First(), translationProfile, group.Select(x => x.TargetLanguage));
 
-            translationProfile.GetTranslator().DeleteFile(group.Key);
+            (group.First().MediaContent ? translationProfile.GetMediaTranslator() : translationProfile.GetTranslator()).DeleteFile(group.Key);
 
             LanvodexLogger.Log.Info($"Deleted fileUri=\"{group.Key}\" from lanvodex");
           }
