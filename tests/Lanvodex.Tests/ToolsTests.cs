@@ -200,6 +200,11 @@ namespace Lanvodex.Tests
             Assert.Single(Regex.Matches(json, "Editor.aspx\\?id=" + Regex.Escape(Shell.Sample) + "[^>]+>/sitecore/system/Modules/Lanvodex Connector/Profiles/Sample Profile<"));
             Assert.Matches("\"Profile updated\",\"<span style=\\\\\"display:none\\\\\">\\d{8}T\\d{6}Z<", json);
             Assert.Equal(string.Empty, Site.Get(query + 0, null));
+
+            const string Cover = "{B70616E7-34D7-4D94-803D-F1F675075E85}";
+            Site.Job("Handbook translations");
+            Shell.Run(Cover, "item:workflow(command={707CC16B-EAB8-4745-9025-28E9953807CA})");
+            Shell.Until(() => Site.Get(Shell.Module + "AuditApi.ashx?profile=Media Library Profile&draw=1&length=1&eventType[]=UPLOAD&start=0", Site.Client).Contains("/sitecore/media library/Images/Handbook-Cover<"));
         }
 
         [Fact]

@@ -110,6 +110,7 @@ namespace Lanvodex.Connector.Model
             AuthorizeContent = config.AuthorizeJob;
             ProjectId = config.ProjectId;
             CallbackUrl = BuildCallbackUrl(config, database);
+            BucketName = new BucketService().GetBucketName(database);
             RetrievalType = config.RetrievalType;
             if (string.IsNullOrEmpty(RetrievalType))
             {
