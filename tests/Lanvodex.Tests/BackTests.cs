@@ -253,8 +253,9 @@ namespace Lanvodex.Tests
         public void LinkTextAndTitleComeBackIntoTheLinkAndNeverAsFields()
         {
             var contacts = "{AB1524A8-78F5-4192-9713-FA5E53F2FCBF}";
+            Site.Post(Editor + contacts + "&la=en", new NameValueCollection { { "__PARAMETERS", "item:save" }, { "field:General Link", "<link text=\"Call us\" title=\"Our phone lines\" linktype=\"internal\" id=\"" + Tools + "\" />" } });
             var uri = Send(contacts);
-            Translate(uri, "de-DE", "[Call us]", "[Rufen Sie uns an]", "[Our phone numbers]", "[Unsere Telefonnummern]");
+            Translate(uri, "de-DE", "[Call us]", "[Rufen Sie uns an]", "[Our phone lines]", "[Unsere Telefonnummern]");
             var link = "<link text=\"Rufen Sie uns an\" title=\"Unsere Telefonnummern\" linktype=\"internal\" id=\"" + Tools + "\" />";
             RunAgents(contacts, () => Field(contacts, "de-DE", "General Link") == link);
 
