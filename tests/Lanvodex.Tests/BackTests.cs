@@ -34,6 +34,8 @@ namespace Lanvodex.Tests
     public class BackTests
     {
         private const string Tools = "{09CC23F6-004F-466F-9CE7-8CA3081E8289}", Layout = "{594C9A63-E56D-4D2F-8830-A4460840E5A0}";
+        private const string Cover = "{B70616E7-34D7-4D94-803D-F1F675075E85}", CoverFile = "/sitecore/media library/Images/Handbook-Cover_B70616E7_en.png";
+        private const string SubmitCover = "item:workflow(command={707CC16B-EAB8-4745-9025-28E9953807CA})";
         private const string Editor = "/sitecore/shell/Applications/Content Editor.aspx?id=";
 
         private static void Until(Func<bool> condition, string what)
@@ -211,13 +213,11 @@ namespace Lanvodex.Tests
             Assert.DoesNotContain(uri, Site.Get(Site.Cloud + "/operator/files?projectId=content-project", null));
             Audited("CANCEL", "/sitecore/content/Handbook/Drafts");
 
-            var cover = "{B70616E7-34D7-4D94-803D-F1F675075E85}";
-            var png = "/sitecore/media library/Images/Handbook-Cover_B70616E7_en.png";
             var since = DateTime.UtcNow.AddSeconds(-1);
-            Site.Command(cover, "item:workflow(command={707CC16B-EAB8-4745-9025-28E9953807CA})");
-            Until(() => JArray.Parse(Site.Get(Site.Cloud + "/operator/audit", null)).Any(r => (string)r["actionType"] == "UPLOAD" && (string)r["fileUri"] == png && (DateTime)r["actionTime"] >= since), "media uploaded");
-            Site.Command(cover, "lanvodex:cancel", "yes");
-            Assert.DoesNotContain(png, Site.Get(Site.Cloud + "/operator/files?projectId=media-project", null));
+            Site.Command(Cover, SubmitCover);
+            Until(() => JArray.Parse(Site.Get(Site.Cloud + "/operator/audit", null)).Any(r => (string)r["actionType"] == "UPLOAD" && (string)r["fileUri"] == CoverFile && (DateTime)r["actionTime"] >= since), "media uploaded");
+            Site.Command(Cover, "lanvodex:cancel", "yes");
+            Assert.DoesNotContain(CoverFile, Site.Get(Site.Cloud + "/operator/files?projectId=media-project", null));
         }
 
         [Fact]
@@ -280,15 +280,14 @@ namespace Lanvodex.Tests
         [Fact]
         public void TranslatedMediaIsWrittenIntoTheTargetLanguageVersion()
         {
-            var cover = "{B70616E7-34D7-4D94-803D-F1F675075E85}";
-            var file = "?projectId=media-project&fileUri=" + Uri.EscapeDataString("/sitecore/media library/Images/Handbook-Cover_B70616E7_en.png");
+            var file = "?projectId=media-project&fileUri=" + Uri.EscapeDataString(CoverFile);
             Site.Job("Handbook translations");
-            Site.Command(cover, "item:workflow(command={707CC16B-EAB8-4745-9025-28E9953807CA})");
+            Site.Command(Cover, SubmitCover);
             Until(() => JArray.Parse(Site.Get(Site.Cloud + "/operator/files" + file, null)).Any(f => ((string)f["fileUri"]).Contains("Handbook-Cover") && f["locales"].Any(l => (string)l["localeId"] == "fr-FR" && !(bool)l["translated"])), "uploaded");
 
             var bytes = Encoding.UTF8.GetBytes("translated cover " + Guid.NewGuid());
             new WebClient().UploadData(Site.Cloud + "/operator/translate" + file + "&locale=fr-FR", bytes);
-            RunAgents(cover, () => Field(cover, "fr-FR", "Blob") == Convert.ToBase64String(bytes));
+            RunAgents(Cover, () => Field(Cover, "fr-FR", "Blob") == Convert.ToBase64String(bytes));
         }
 
         [Fact]
