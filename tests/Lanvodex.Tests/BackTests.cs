@@ -122,6 +122,17 @@ namespace Lanvodex.Tests
             RunAgents(itemId, () => Value(itemId, locale, "LastModified").Equals(published));
         }
 
+        // Submits the cover and waits for this submission's UPLOAD audit event and for its batch to be executed, so an
+        // earlier upload of the cover does not count.
+        private static void SubmitCoverAndWaitForItsUpload()
+        {
+            var since = DateTime.UtcNow;
+            Site.Command(Cover, SubmitCover);
+            JToken upload = null;
+            Until(() => (upload = JArray.Parse(Site.Get(Site.Cloud + "/operator/audit", null)).FirstOrDefault(r => (string)r["actionType"] == "UPLOAD" && (string)r["fileUri"] == CoverFile && (DateTime)r["actionTime"] >= since)) != null
+                && Site.Log().Contains("Executed batchUid=" + upload["batchUid"]), "media uploaded");
+        }
+
         private static void RunAgents(string itemId) => Assert.Contains("alert: Done.", Site.Command(itemId, "lanvodex:runagents"));
 
         private static void RunAgents(string itemId, Func<bool> done) => Until(() => { RunAgents(itemId); return done(); }, "agents applied " + itemId);
@@ -213,9 +224,7 @@ namespace Lanvodex.Tests
             Assert.DoesNotContain(uri, Site.Get(Site.Cloud + "/operator/files?projectId=content-project", null));
             Audited("CANCEL", "/sitecore/content/Handbook/Drafts");
 
-            var since = DateTime.UtcNow.AddSeconds(-1);
-            Site.Command(Cover, SubmitCover);
-            Until(() => JArray.Parse(Site.Get(Site.Cloud + "/operator/audit", null)).Any(r => (string)r["actionType"] == "UPLOAD" && (string)r["fileUri"] == CoverFile && (DateTime)r["actionTime"] >= since), "media uploaded");
+            SubmitCoverAndWaitForItsUpload();
             Site.Command(Cover, "lanvodex:cancel", "yes");
             Assert.DoesNotContain(CoverFile, Site.Get(Site.Cloud + "/operator/files?projectId=media-project", null));
         }
@@ -282,8 +291,7 @@ namespace Lanvodex.Tests
         {
             var file = "?projectId=media-project&fileUri=" + Uri.EscapeDataString(CoverFile);
             Site.Job("Handbook translations");
-            Site.Command(Cover, SubmitCover);
-            Until(() => JArray.Parse(Site.Get(Site.Cloud + "/operator/files" + file, null)).Any(f => ((string)f["fileUri"]).Contains("Handbook-Cover") && f["locales"].Any(l => (string)l["localeId"] == "fr-FR" && !(bool)l["translated"])), "uploaded");
+            SubmitCoverAndWaitForItsUpload();
 
             var bytes = Encoding.UTF8.GetBytes("translated cover " + Guid.NewGuid());
             new WebClient().UploadData(Site.Cloud + "/operator/translate" + file + "&locale=fr-FR", bytes);
