@@ -10,7 +10,6 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Web;
 using Lanvodex.Api.Model;
 using Lanvodex.Connector.Model;
@@ -37,16 +36,6 @@ namespace Lanvodex.Tests
         private const string Cover = "{B70616E7-34D7-4D94-803D-F1F675075E85}", CoverFile = "/sitecore/media library/Images/Handbook-Cover_B70616E7_en.png";
         private const string SubmitCover = "item:workflow(command={707CC16B-EAB8-4745-9025-28E9953807CA})";
         private const string Editor = "/sitecore/shell/Applications/Content Editor.aspx?id=";
-
-        private static void Until(Func<bool> condition, string what)
-        {
-            for (var i = 0; i < 60 && !condition(); i++)
-            {
-                Thread.Sleep(500);
-            }
-
-            Assert.True(condition(), what);
-        }
 
         private static string Api(string path, string json = null)
         {
@@ -88,7 +77,7 @@ namespace Lanvodex.Tests
             }
 
             Site.Command(itemId, "item:workflow(command=" + (sample ? "{3BD11ED7-15E8-4E35-BAC7-4AD1A506019F}" : "{707CC16B-EAB8-4745-9025-28E9953807CA}") + ")");
-            Until(() => Rows(itemId).Count == 2 && string.CompareOrdinal(Regex.Match(CloudFile((string)Rows(itemId)[0]["FileUri"]), "updated=\"(\\w+)\"").Groups[1].Value, since) >= 0, "uploaded");
+            Site.Until(() => Rows(itemId).Count == 2 && string.CompareOrdinal(Regex.Match(CloudFile((string)Rows(itemId)[0]["FileUri"]), "updated=\"(\\w+)\"").Groups[1].Value, since) >= 0, "uploaded");
             return (string)Rows(itemId)[0]["FileUri"];
         }
 
@@ -129,18 +118,18 @@ namespace Lanvodex.Tests
             var since = DateTime.UtcNow;
             Site.Command(Cover, SubmitCover);
             JToken upload = null;
-            Until(() => (upload = JArray.Parse(Site.Get(Site.Cloud + "/operator/audit", null)).FirstOrDefault(r => (string)r["actionType"] == "UPLOAD" && (string)r["fileUri"] == CoverFile && (DateTime)r["actionTime"] >= since)) != null
+            Site.Until(() => (upload = JArray.Parse(Site.Get(Site.Cloud + "/operator/audit", null)).FirstOrDefault(r => (string)r["actionType"] == "UPLOAD" && (string)r["fileUri"] == CoverFile && (DateTime)r["actionTime"] >= since)) != null
                 && Site.Log().Contains("Executed batchUid=" + upload["batchUid"]), "media uploaded");
         }
 
         private static void RunAgents(string itemId) => Assert.Contains("alert: Done.", Site.Command(itemId, "lanvodex:runagents"));
 
-        private static void RunAgents(string itemId, Func<bool> done) => Until(() => { RunAgents(itemId); return done(); }, "agents applied " + itemId);
+        private static void RunAgents(string itemId, Func<bool> done) => Site.Until(() => { RunAgents(itemId); return done(); }, "agents applied " + itemId);
 
         private static string Field(string itemId, string language, string name) => HttpUtility.HtmlDecode(Regex.Match(
             Site.Get(Editor + itemId + "&la=" + language), "<label>" + Regex.Escape(name) + "</label><div>(.*?)</div>").Groups[1].Value);
 
-        private static void Audited(string action, string path, string source = null) => Until(() => JArray.Parse(Site.Get(Site.Cloud + "/operator/audit?projectId=content-project", null))
+        private static void Audited(string action, string path, string source = null) => Site.Until(() => JArray.Parse(Site.Get(Site.Cloud + "/operator/audit?projectId=content-project", null))
             .Any(r => (string)r["actionType"] == action && (string)r["clientData"]["Path"] == path && (source == null || (string)r["clientData"]["Source"] == source)), action + " of " + path);
 
 

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Web;
 using Lanvodex.Api.Authentication;
 using Lanvodex.Api.Job;
@@ -198,15 +197,7 @@ namespace Lanvodex.Tests
 
         private static string Status() => Regex.Match(Site.Get("/sitecore/shell/Applications/Content Editor.aspx?id=" + Uri.EscapeDataString(Home) + "&la=en"), "cloud-computing[^>]*><span class=\"header\">(\\w+)").Groups[1].Value;
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (var i = 0; i < 200 && !condition(); i++)
-            {
-                Thread.Sleep(100);
-            }
-
-            Assert.True(condition());
-        }
+        private static void WaitFor(Func<bool> condition) => Site.Until(condition, seconds: 20);
 
         private class Recorder : ICommandHandler
         {

@@ -6,9 +6,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using Lanvodex.Api.Authentication;
 using Lanvodex.Api.Job;
 using Lanvodex.Api.Model;
+using Xunit;
 
 namespace Lanvodex.Tests
 {
@@ -125,6 +127,19 @@ namespace Lanvodex.Tests
             {
                 return reader.ReadToEnd();
             }
+        }
+
+        /// <summary>
+        /// Polls every half second until the condition holds, and fails with the message when it does not within the seconds.
+        /// </summary>
+        public static void Until(Func<bool> done, string what = null, int seconds = 30)
+        {
+            for (var i = 0; i < seconds * 2 && !done(); i++)
+            {
+                Thread.Sleep(500);
+            }
+
+            Assert.True(done(), what);
         }
 
         public static OAuthAuthenticationStrategy Auth() => new OAuthAuthenticationStrategy(new AuthApiClient("connector-user", "connector-secret") { ApiGatewayUrl = Cloud });

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Lanvodex.Connector.Diagnostics;
 using Lanvodex.Connector.Extensions;
 using Xunit;
@@ -48,12 +47,7 @@ namespace Lanvodex.Tests
             ThreadContext.ProjectId = null;
 
             Assert.Contains(Sitecore.Diagnostics.Log.Lines, line => line.Contains(text));
-            for (var i = 0; i < 50 && !Site.Get(Site.Cloud + "/operator/logs", null).Contains(text); i++)
-            {
-                Thread.Sleep(100);
-            }
-
-            Assert.Contains(text, Site.Get(Site.Cloud + "/operator/logs", null));
+            Site.Until(() => Site.Get(Site.Cloud + "/operator/logs", null).Contains(text), text, 5);
         }
     }
 }

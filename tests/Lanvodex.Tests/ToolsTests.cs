@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 namespace Lanvodex.Tests
@@ -39,16 +38,6 @@ namespace Lanvodex.Tests
         public static Dictionary<string, string> Children(string id) => Regex.Matches(Page(id), "id=([^&]+)&amp;la=en\">([^<]*)").Cast<Match>()
             .ToDictionary(m => Uri.UnescapeDataString(m.Groups[1].Value).ToUpperInvariant(), m => m.Groups[2].Value);
 
-        public static void Until(Func<bool> done)
-        {
-            for (var i = 0; i < 100 && !done(); i++)
-            {
-                Thread.Sleep(300);
-            }
-
-            Assert.True(done());
-        }
-
         public static string Cloud(string path, string body)
         {
             using (var client = new WebClient { Encoding = Encoding.UTF8 })
@@ -64,7 +53,7 @@ namespace Lanvodex.Tests
             Site.Job("Workflow translations");
             var query = "SELECT Id, TargetLanguage, FileUri FROM TranslationQueue WHERE ItemId='" + id + "' AND Status='Pushed' AND MediaContent=0 AND Submitted>='" + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             Run(id, "item:workflow(command={3BD11ED7-15E8-4E35-BAC7-4AD1A506019F})");
-            Until(() => Site.Sql(query).Count == 2);
+            Site.Until(() => Site.Sql(query).Count == 2);
             return Site.Sql(query);
         }
 
@@ -160,7 +149,7 @@ namespace Lanvodex.Tests
             const string Spare = "{5A0D3C61-2B7E-4E0F-9C52-7D1B8E4F6A10}";
             Shell.Run(Spare, "item:save");
             Shell.Run(Spare, "item:delete");
-            Shell.Until(() => new[] { "UPDATED", "DELETED" }.All(e => Site.Get(Site.Cloud + "/operator/audit", null).Contains("Spare Profile\"},\"actionType\":\"PROFILE_" + e)));
+            Site.Until(() => new[] { "UPDATED", "DELETED" }.All(e => Site.Get(Site.Cloud + "/operator/audit", null).Contains("Spare Profile\"},\"actionType\":\"PROFILE_" + e)));
         }
 
         [Fact]
@@ -180,7 +169,7 @@ namespace Lanvodex.Tests
             var fileUri = "fileUri=" + Uri.EscapeDataString(french[2]);
             Shell.Cloud("/operator/translate?projectId=content-project&locale=fr-FR&" + fileUri, Site.Get(Site.Cloud + "/operator/file?projectId=content-project&" + fileUri, null).Replace("Building the site", mark));
             Func<string> title = () => Shell.Field(Shell.Page(Shell.Bts, "fr-FR"), "Title");
-            Shell.Until(() => title() == mark);
+            Site.Until(() => title() == mark);
             Shell.Run(Shell.Bts, "item:save", "fr-FR", "Title", "local");
             Site.Get(Shell.Module + "DownloadTranslation.ashx?items=" + french[0], null);
             Assert.Equal("local", title());
@@ -196,7 +185,7 @@ namespace Lanvodex.Tests
             Shell.Run(Shell.Sample, "item:save");
             var query = Shell.Module + "AuditApi.ashx?profile=Sample Profile&draw=5&length=1&eventType[]=PROFILE_UPDATED,LOCK&item=/sitecore/system/Modules/Lanvodex Connector/Profiles/Sample&start=";
             var json = string.Empty;
-            Shell.Until(() => (json = Site.Get(query + 1, Site.Client)).Contains("Profile updated"));
+            Site.Until(() => (json = Site.Get(query + 1, Site.Client)).Contains("Profile updated"));
             Assert.Single(Regex.Matches(json, "Editor.aspx\\?id=" + Regex.Escape(Shell.Sample) + "[^>]+>/sitecore/system/Modules/Lanvodex Connector/Profiles/Sample Profile<"));
             Assert.Matches("\"Profile updated\",\"<span style=\\\\\"display:none\\\\\">\\d{8}T\\d{6}Z<", json);
             Assert.Equal(string.Empty, Site.Get(query + 0, null));
@@ -204,7 +193,7 @@ namespace Lanvodex.Tests
             const string Cover = "{B70616E7-34D7-4D94-803D-F1F675075E85}";
             Site.Job("Handbook translations");
             Shell.Run(Cover, "item:workflow(command={707CC16B-EAB8-4745-9025-28E9953807CA})");
-            Shell.Until(() => Site.Get(Shell.Module + "AuditApi.ashx?profile=Media Library Profile&draw=1&length=1&eventType[]=UPLOAD&start=0", Site.Client).Contains("/sitecore/media library/Images/Handbook-Cover<"));
+            Site.Until(() => Site.Get(Shell.Module + "AuditApi.ashx?profile=Media Library Profile&draw=1&length=1&eventType[]=UPLOAD&start=0", Site.Client).Contains("/sitecore/media library/Images/Handbook-Cover<"));
         }
 
         [Fact]
