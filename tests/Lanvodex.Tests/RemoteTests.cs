@@ -32,7 +32,7 @@ namespace Lanvodex.Tests
             Assert.Equal("Connected", Status());
             Assert.Contains("alert: Disconnected!", Site.Command(Home, "remote:disconnect"));
             WaitFor(() => !Connected("content-project") && Status() == "Disconnected");
-            Save(RemoteSettings, "Enabled", "0");
+            Save(RemoteSettings, "Enabled", string.Empty);
             try
             {
                 Assert.Contains("alert: Remote is not enabled!", Site.Command(Home, "remote:reconnect"));
@@ -40,7 +40,7 @@ namespace Lanvodex.Tests
             }
             finally
             {
-                Save(RemoteSettings, "Enabled", string.Empty);
+                Save(RemoteSettings, "Enabled", "1");
             }
 
             Site.Job("Workflow translations");
@@ -77,7 +77,7 @@ namespace Lanvodex.Tests
 
         [Theory]
         [InlineData("getHtml", "no-such-file.xml", "Cannot find matched entry by fileUri: no-such-file.xml")]
-        [InlineData("getResource", "ftp://localhost/a.png", "Unsupported resource scheme: ftp")]
+        [InlineData("getResource", "http://localhost:1/a.png", "Resource is not located on the configured server: http://localhost:1/a.png")]
         [InlineData("getResource", "/?sc_itemid={00000000-0000-0000-0000-000000000001}", "(404) Not Found")]
         public void FailuresAreAnsweredAsErrors(string command, string uri, string message)
         {

@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanvodex.Connector.Extensions;
 using Lanvodex.Connector.Model;
+using Lanvodex.Connector.Remote.Extensions;
 using Xunit;
 
 namespace Lanvodex.Tests
@@ -30,6 +32,12 @@ namespace Lanvodex.Tests
             }
 
             Assert.Equal(new[] { 5, 4, 3 }, queue.Dequeue());
+        }
+
+        [Fact]
+        public void ComparisonAwareReplaceReplacesEveryOccurrence()
+        {
+            Assert.Equal("b-b-b", "a-A-a".Replace("a", "b", StringComparison.OrdinalIgnoreCase));
         }
 
         [Fact]

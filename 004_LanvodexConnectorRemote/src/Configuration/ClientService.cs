@@ -131,9 +131,11 @@ namespace Lanvodex.Connector.Remote.Configuration
         }
 
         public ConnectionStatus GetConnectionStatus(RemoteClient remoteClient) {
-            foreach (var client in connectedClients) {
-                if (client.Key.ProjectId == remoteClient.ProjectId) {
-                    return ConnectionStatus.Connected;
+            lock (connectedClients) {
+                foreach (var client in connectedClients) {
+                    if (client.Key.ProjectId == remoteClient.ProjectId) {
+                        return ConnectionStatus.Connected;
+                    }
                 }
             }
             return ConnectionStatus.Disconnected;

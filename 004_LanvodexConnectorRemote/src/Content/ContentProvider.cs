@@ -125,13 +125,13 @@ namespace Lanvodex.Connector.Remote.Content
 			if (!Uri.TryCreate(Uri.UnescapeDataString(resourceUrl), UriKind.Absolute, out url) || resourceUrl.StartsWith("/"))
 			{
 				url = new Uri(string.Format("{0}{1}", settings.ServerUrl, Uri.UnescapeDataString(resourceUrl)));
+			}
 
-				Uri serverUri;
-				if (!Uri.TryCreate(settings.ServerUrl, UriKind.Absolute, out serverUri) ||
-					Uri.Compare(url, serverUri, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) != 0)
-				{
-					throw new Exception("Resource is not located on the configured server: {0}".FormatWith(resourceUrl));
-				}
+			Uri serverUri;
+			if (!Uri.TryCreate(settings.ServerUrl, UriKind.Absolute, out serverUri) ||
+				Uri.Compare(url, serverUri, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) != 0)
+			{
+				throw new Exception("Resource is not located on the configured server: {0}".FormatWith(resourceUrl));
 			}
 
 			if (url.Scheme != Uri.UriSchemeHttp && url.Scheme != Uri.UriSchemeHttps)

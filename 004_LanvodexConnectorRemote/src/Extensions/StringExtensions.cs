@@ -14,7 +14,7 @@ namespace Lanvodex.Connector.Remote.Extensions
 
             source = source.Remove(pos, oldString.Length);
             source = source.Insert(pos, newString);
-            return source;
+            return source.Substring(0, pos + newString.Length) + source.Substring(pos + newString.Length).Replace(oldString, newString, comp);
         }
     }
 }

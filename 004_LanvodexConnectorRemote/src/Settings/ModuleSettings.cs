@@ -59,7 +59,7 @@ namespace Lanvodex.Connector.Remote.Settings
 					return false;
 				}
 
-				return MainUtilExtensions.GetBool(this.settingsItem["Enabled"], true);
+				return MainUtilExtensions.GetBool(this.settingsItem["Enabled"], false);
 			}
 		}
 
