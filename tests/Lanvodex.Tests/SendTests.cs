@@ -74,6 +74,9 @@ namespace Lanvodex.Tests
             root.Next();
             Assert.Equal(new[] { "This dialog may only be called from Content or Page Editor." }, root.Next());
             Assert.Equal("OptionsPage", root.Page);
+            var none = new Wizard("{16C1BAFC-0879-49BA-9E65-95DDC62AB312}");
+            none.Next();
+            Assert.Equal(new[] { "Create a settings profile for item translating." }, none.Next());
 
             Site.Job(WorkflowJob);
             var wizard = new Wizard(Send);
@@ -130,6 +133,7 @@ namespace Lanvodex.Tests
                 Assert.Matches(phrase, file);
             }
 
+            Assert.Contains("go(); //]]]]><![CDATA[></script>]]>", file);
             Assert.DoesNotMatch("Flow notes|Flow summary|__Workflow", file);
         }
 

@@ -8,6 +8,8 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using Lanvodex.Api.Project;
+using Lanvodex.Connector.Model;
 using Xunit;
 
 namespace Lanvodex.Tests
@@ -189,6 +191,10 @@ namespace Lanvodex.Tests
             Assert.Single(Regex.Matches(json, "Editor.aspx\\?id=" + Regex.Escape(Shell.Sample) + "[^>]+>/sitecore/system/Modules/Lanvodex Connector/Profiles/Sample Profile<"));
             Assert.Matches("\"Profile updated\",\"<span style=\\\\\"display:none\\\\\">\\d{8}T\\d{6}Z<", json);
             Assert.Equal(string.Empty, Site.Get(query + 0, null));
+            var marked = new AuditLog { envId = Shell.Field(Shell.Page("{A0CB8836-6AAD-4A98-A54C-E0A1D29586F6}"), "Bucket Name"), actionType = "LOCK", actionTime = DateTime.UtcNow, description = "<b>moved</b>" };
+            marked.clientData.ItemId = Shell.Sample;
+            new AuditApiClient<AuditLog>(Site.Auth(), "content-project") { ApiGatewayUrl = Site.Cloud }.Create(marked);
+            Assert.Contains("\"&lt;b&gt;moved&lt;/b&gt;\"", Site.Get(Shell.Module + "AuditApi.ashx?profile=Sample Profile&draw=1&length=1&eventType[]=LOCK&start=0", Site.Client));
 
             const string Cover = "{B70616E7-34D7-4D94-803D-F1F675075E85}";
             Site.Job("Handbook translations");

@@ -60,6 +60,8 @@ namespace Lanvodex.Tests
             }
 
             Assert.DoesNotContain("class=\"warning\"", Shell.Page(Shell.TestItem));
+            Site.Sql($"INSERT INTO TranslationQueue (ItemId, Path, FileUri, SourceLanguage, SourceDatabase, TargetLanguage, Status, MediaContent, SubmittedBy) VALUES ('{Shell.TestItem}', '/x', '{this.mark}', 'en', 'master', 'fr-FR', 'Waiting', 1, 'tools')");
+            Assert.Contains("<b>Translation Status</b>", Shell.Page(Shell.TestItem));
         }
 
         [Fact]

@@ -82,9 +82,10 @@ namespace Lanvodex.Connector.Diagnostics
             wr.ContentLength = data.Length;
 
             // The body is written here, so the returned request only needs to be sent.
-            var stream = wr.GetRequestStream();
-            stream.Write(data, 0, data.Length);
-            stream.Close();
+            using (var stream = wr.GetRequestStream())
+            {
+                stream.Write(data, 0, data.Length);
+            }
 
             return wr;
         }

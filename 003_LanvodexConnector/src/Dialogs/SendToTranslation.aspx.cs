@@ -242,6 +242,11 @@ namespace Lanvodex.Connector.Dialogs
                     SheerResponse.Alert(Translate.Text("Due date is invalid."));
                     return false;
                 }
+                if (this.ExistingJobs.SelectedItem == null && this.Tabs.Active == 1)
+                {
+                    SheerResponse.Alert(Translate.Text("You must pick a job."));
+                    return false;
+                }
 
                 if (this.Tabs.Active == 0)
                 {
@@ -279,6 +284,11 @@ namespace Lanvodex.Connector.Dialogs
                 }
 
                 var profile = new ProfileService().GetProfile(item);
+                if (profile == null)
+                {
+                    SheerResponse.Alert(Translate.Text("Create a settings profile for item translating."));
+                    return false;
+                }
                 var jobApiClient = new JobApiClient(profile.GetAuthClient(), profile.ProjectId);
                 this.ExistingJobs.Controls.Clear();
                 var jobs = jobApiClient.Get("").OrderBy(x => x.jobName);

@@ -9,7 +9,7 @@ namespace Lanvodex.Connector.Extensions
 
     static ThreadContext()
     {
-      properties = new Hashtable();
+      properties = Hashtable.Synchronized(new Hashtable());
     }
 
     public static string ProjectId

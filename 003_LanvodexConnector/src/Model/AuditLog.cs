@@ -106,7 +106,7 @@ namespace Lanvodex.Connector.Model
         public virtual void LogUpload(Sitecore.Data.Items.Item sitecoreItem, QueuedItem item, TranslationProfile profile, string translationJobUid, string translationJobName, bool translationJobAuthorized, string batchUid, IEnumerable<string> targetLanguages)
         {
             // Only the upload path is wrapped in try/catch, so errors while gathering item or
-            // profile data are swallowed here; the other Log* methods let such errors reach their
+            // profile data are logged here; the other Log* methods let such errors reach their
             // caller.
             try
             {
@@ -130,8 +130,9 @@ namespace Lanvodex.Connector.Model
                 // method has returned, so every change to the builder must come before this line.
                 ThreadPool.QueueUserWorkItem(task => AuditInBackground((AuditLog)log));
             }
-            catch
+            catch (Exception e)
             {
+                LanvodexLogger.Log.Error("Failed to audit the upload", e);
             }
         }
 

@@ -166,7 +166,7 @@ namespace Lanvodex.Connector.Model
 
         private void InitializeFileFormats(List<string> fileFormats, Database database)
         {
-            SupportedFileFormats = fileFormats.Select(database.GetItem).Select(x => x.Name).ToArray();
+            SupportedFileFormats = fileFormats.Select(database.GetItem).Where(x => x != null).Select(x => x.Name).ToArray();
         }
 
         private void InitializeSiteSettings(Item item, Database database)
@@ -233,7 +233,7 @@ namespace Lanvodex.Connector.Model
 
             using (new SecurityDisabler())
             {
-                var dataFields = fields.Select(database.GetItem);
+                var dataFields = fields.Select(database.GetItem).Where(x => x != null);
                 foreach (var field in dataFields)
                 {
                     sb.AppendFormat("|{0}", field.Name.ToLower());

@@ -39,22 +39,23 @@ namespace Lanvodex.Connector.Transfer
         {
             // The stream's Length must be known up front, because it sizes both the file and the
             // buffer.
-            Stream mediaStream = MediaManager.GetMedia(new MediaItem(sourceItem)).GetStream().Stream;
-
-            var tempPath = GetFilePath();
-            using (FileStream outputFile = File.Create(tempPath, (int)mediaStream.Length))
+            using (Stream mediaStream = MediaManager.GetMedia(new MediaItem(sourceItem)).GetStream().Stream)
             {
-                var buffer = new byte[mediaStream.Length];
-                int offset = 0;
-                int read;
-                // Read may return fewer bytes than requested, so the loop runs until the buffer is
-                // full or the stream ends. Only the bytes actually read are written.
-                while (offset < buffer.Length && (read = mediaStream.Read(buffer, offset, buffer.Length - offset)) > 0)
-                    offset += read;
-                outputFile.Write(buffer, 0, offset);
-            }
+                var tempPath = GetFilePath();
+                using (FileStream outputFile = File.Create(tempPath, (int)mediaStream.Length))
+                {
+                    var buffer = new byte[mediaStream.Length];
+                    int offset = 0;
+                    int read;
+                    // Read may return fewer bytes than requested, so the loop runs until the buffer is
+                    // full or the stream ends. Only the bytes actually read are written.
+                    while (offset < buffer.Length && (read = mediaStream.Read(buffer, offset, buffer.Length - offset)) > 0)
+                        offset += read;
+                    outputFile.Write(buffer, 0, offset);
+                }
 
-            return tempPath;
+                return tempPath;
+            }
         }
 
         public bool ShouldBeTranslated

@@ -1,8 +1,8 @@
 /*
  * Exports an item's translatable fields to an indented UTF-8 XML file under ~/temp by running the
  * exportItemXml pipeline. It decides whether the item needs translation by hashing the
- * concatenated values of its translatable fields. An export that wrote no fields returns an empty
- * path. The profile comes from the caller or from a lookup in master.
+ * concatenated values of its translatable fields; without a profile none are. An export that wrote
+ * no fields deletes its file and returns an empty path. The profile comes from the caller or from a lookup in master.
  */
 using System;
 using System.Linq;
@@ -86,7 +86,10 @@ namespace Lanvodex.Connector.Transfer
 
             // Set by AddFieldValues once at least one field has been written.
             if (args.HasFields == false)
+            {
+                System.IO.File.Delete(tempPath);
                 return string.Empty;
+            }
 
             return tempPath;
         }
@@ -96,7 +99,7 @@ namespace Lanvodex.Connector.Transfer
             var exporter = new FieldExporter();
 
             if (profile == null)
-                return string.Empty;
+                return EmptyStringHash;
 
             string revision = string.Empty;
 

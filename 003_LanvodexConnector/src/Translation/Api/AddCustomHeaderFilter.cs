@@ -17,7 +17,7 @@ namespace Lanvodex.Connector.Translation.Api
         /// <param name="actionExecutedContext">Container instance</param>
         public override void OnActionExecuted(HttpActionExecutedContext actionExecutedContext)
         {
-            actionExecutedContext.Response.Headers.Add("Access-Control-Allow-Origin","*");
+            actionExecutedContext.Response?.Headers.Add("Access-Control-Allow-Origin","*");
         }
     }
 }

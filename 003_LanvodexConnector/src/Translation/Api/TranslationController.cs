@@ -55,6 +55,10 @@ namespace Lanvodex.Connector.Translation.Api
             Node root = new Node();
             root.label = "sitecore";
             root.value = "/sitecore";
+            if (!SecurityManager.AccessAllowed())
+            {
+                return root;
+            }
 
             List<Item> items = new List<Item>();
             items.Add(Database.GetDatabase("master").GetItem("/sitecore/content/Home/About-Launch-Sitecore"));
@@ -64,7 +68,7 @@ namespace Lanvodex.Connector.Translation.Api
             items.Add(Database.GetDatabase("master").GetItem("/sitecore/media library/Images/Social/Connector/Facebook"));
 
             List<string> paths = new List<string>();
-            foreach (Item item in items)
+            foreach (Item item in items.Where(x => x != null))
             {
                 var path = item.Paths.FullPath.Replace("/sitecore", string.Empty);
                 paths.Add(path);

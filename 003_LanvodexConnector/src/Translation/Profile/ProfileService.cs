@@ -48,22 +48,24 @@ namespace Lanvodex.Connector.Translation.Profile {
                 all.Add(new TranslationProfile(child));
             }
 
-            if (configProfiles.Any()) {
-                all.AddRange(configProfiles);
-            } else {
-                try {
-                    var conf = new ConfigurationRepository();
-                    var configuration = conf.GetConfiguration();
-                    if (configuration != null && configuration.Profiles != null && configuration.Profiles.Any()) {
-                        LanvodexLogger.Log.Debug("Looking for additional configuration profiles in config files");
-                        foreach (var configProfile in configuration.Profiles) {
-                            LanvodexLogger.Log.Debug(string.Format("Loading Profile=\"{0}\"", configProfile.Name));
-                            configProfiles.Add(configProfile);
+            lock (configProfiles) {
+                if (configProfiles.Any()) {
+                    all.AddRange(configProfiles);
+                } else {
+                    try {
+                        var conf = new ConfigurationRepository();
+                        var configuration = conf.GetConfiguration();
+                        if (configuration != null && configuration.Profiles != null && configuration.Profiles.Any()) {
+                            LanvodexLogger.Log.Debug("Looking for additional configuration profiles in config files");
+                            foreach (var configProfile in configuration.Profiles) {
+                                LanvodexLogger.Log.Debug(string.Format("Loading Profile=\"{0}\"", configProfile.Name));
+                                configProfiles.Add(configProfile);
+                            }
+                            all.AddRange(configProfiles);
                         }
-                        all.AddRange(configProfiles);
+                    } catch(Exception e) {
+                        LanvodexLogger.Log.Error("Failed to read configuration profiles from config file", e);
                     }
-                } catch(Exception e) {
-                    LanvodexLogger.Log.Error("Failed to read configuration profiles from config file", e);
                 }
             }
             return all;

@@ -36,7 +36,7 @@ namespace Lanvodex.Connector.Translation.Renderers {
         public static void RenderStatus(Item item, StringBuilder stringBuilder, List<QueuedItem> queuedItems, string targetLanguage) {
             stringBuilder.Append("<td nowrap width=16>");
             var percent = string.Empty;
-            if (queuedItems.Any()) {
+            if (queuedItems.Any(x => !x.MediaContent)) {
                 var queuedItem = queuedItems.OrderByDescending(x => x.Created).First(x => !x.MediaContent);
                 percent = queuedItem.PercentComplete + "%";
                 var exporter = new XmlExporter(item);

@@ -162,11 +162,13 @@ namespace Lanvodex.Connector.Translation.Status {
 
         static readonly Dictionary<string, string> statusTitles = new Dictionary<string, string>();
         public static string GetStatus(QueuedItem item) {
-            if (!statusTitles.Any()) {
-                statusTitles.Add("Waiting", "New");
-                statusTitles.Add("Pushed", "In Progress");
-                statusTitles.Add("Failed", "Failed");
-                statusTitles.Add("Pulled", "Completed");
+            lock (statusTitles) {
+                if (!statusTitles.Any()) {
+                    statusTitles.Add("Waiting", "New");
+                    statusTitles.Add("Pushed", "In Progress");
+                    statusTitles.Add("Failed", "Failed");
+                    statusTitles.Add("Pulled", "Completed");
+                }
             }
 
             return statusTitles.ContainsKey(item.Status) ? statusTitles[item.Status] : item.Status;

@@ -47,7 +47,9 @@ namespace Lanvodex.Connector.Translation.Pipelines.ExportFieldXml
             // Strips disallowed characters first, because XML parsers reject them even inside
             // CDATA.
             string sanitizedValue = new Regex(InvalidXmlCharsPattern).Replace(field.Value, string.Empty);
-            writer.WriteCData(sanitizedValue);
+            // A value holding "]]>" is split there into adjacent CDATA sections, which readers join again.
+            foreach (string section in sanitizedValue.Replace("]]>", "]]\0>").Split('\0'))
+                writer.WriteCData(section);
             writer.WriteEndElement();
             writer.WriteEndElement();
         }

@@ -21,37 +21,45 @@ namespace Lanvodex.Connector.Translation.Pipelines.GetMediaStream
         private const string IconExtension = "png";
 
         /// <summary>
-        /// Leaves args untouched when there is no languageIcon option, so the normal media output
-        /// stands.
+        /// Leaves args untouched when there is no languageIcon option, or no archive holds the icon,
+        /// so the normal media output stands.
         /// </summary>
         public static void Process(GetMediaStreamPipelineArgs args)
         {
             if (args.Options.CustomOptions[LanguageIconParameter] != null)
             {
-                var language = (Bitmap)Image.FromStream(GetZippedStream(args.Options.CustomOptions[LanguageIconParameter]));
-
-                if (args.Options.CustomOptions[DisabledParameter] != null)
+                var zippedStream = GetZippedStream(args.Options.CustomOptions[LanguageIconParameter]);
+                if (zippedStream == null)
                 {
-                    for (int i = 0; i < language.Width; i++)
-                    {
-                        for (int j = 0; j < language.Height; j++)
-                        {
-                            Color pixel = language.GetPixel(i, j);
-                            // Weighted channel sum: R=100, G=200, B=50 gives 30 + 118 + 5.5 =
-                            // 153.5, which the cast truncates to 153.
-                            int grey = (int)((pixel.R * 0.30) + (pixel.G * 0.59) + (pixel.B * 0.11));
-                            // Keeping the original alpha preserves the icon's transparent edges.
-                            Color greyPixel = Color.FromArgb(pixel.A, grey, grey, grey);
-
-                            language.SetPixel(i, j, greyPixel);
-                        }
-                    }
+                    return;
                 }
 
-                MemoryStream iconStream = new MemoryStream();
-                language.Save(iconStream, ImageFormat.Png);
+                using (zippedStream)
+                using (var language = (Bitmap)Image.FromStream(zippedStream))
+                {
+                    if (args.Options.CustomOptions[DisabledParameter] != null)
+                    {
+                        for (int i = 0; i < language.Width; i++)
+                        {
+                            for (int j = 0; j < language.Height; j++)
+                            {
+                                Color pixel = language.GetPixel(i, j);
+                                // Weighted channel sum: R=100, G=200, B=50 gives 30 + 118 + 5.5 =
+                                // 153.5, which the cast truncates to 153.
+                                int grey = (int)((pixel.R * 0.30) + (pixel.G * 0.59) + (pixel.B * 0.11));
+                                // Keeping the original alpha preserves the icon's transparent edges.
+                                Color greyPixel = Color.FromArgb(pixel.A, grey, grey, grey);
 
-                args.OutputStream = new MediaStream(iconStream, IconExtension, args.MediaData.MediaItem);
+                                language.SetPixel(i, j, greyPixel);
+                            }
+                        }
+                    }
+
+                    MemoryStream iconStream = new MemoryStream();
+                    language.Save(iconStream, ImageFormat.Png);
+
+                    args.OutputStream = new MediaStream(iconStream, IconExtension, args.MediaData.MediaItem);
+                }
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Sitecore.Diagnostics;
 using Lanvodex.Connector.Diagnostics;
@@ -15,6 +16,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.QueueItem {
                 args.AddedItems = queue.QueueItem(args.SourceItem, args.SourceLanguage.Name, args.TargetLanguages.Select(x=>x.Name));
             } catch (System.Exception e) {
                 LanvodexLogger.Log.Error("Failed to add item to the queue", e);
+                args.AddedItems = new List<QueuedItem>();
                 return;
             }
 

@@ -137,7 +137,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.UploadTranslation
           string.Format("Error uploading item itemPath=\"{0}\", itemID=\"{1}\"", latestItem.Path, latestItem.ItemId), ex);
       }
 
-      return true;
+      return false;
     }
 
     public bool ProcessUpload(Item item, TranslationProfile profile, QueuedItem latestItem, IGrouping<string, QueuedItem> groupedItems)

@@ -26,7 +26,7 @@ namespace Lanvodex.Connector.sitecore_modules.Shell.Lanvodex.Connector
         private const string DrawParamName = "draw";
 
         private const string ShortDateFormat = "dd MMM, yyyy";
-        private const string LongDateFormat = "dd MMM, yyyy HH:mm:ss tt";
+        private const string LongDateFormat = "dd MMM, yyyy hh:mm:ss tt";
         private const string DateFormatString = "<span style=\"display:none\">{0}</span><span title='{1}'>{2}</span>";
         private const string ExternalLinkTemplate = "<a href='{0}' target='_blank'>{1}</a>";
         private readonly Dictionary<string, string> languages = new Dictionary<string, string>();
@@ -151,16 +151,16 @@ namespace Lanvodex.Connector.sitecore_modules.Shell.Lanvodex.Connector
             foreach (var item in items)
             {
                 var list = new List<string>();
-                list.Add(string.Format(ExternalLinkTemplate, item.clientData.ItemId.ContentEditorUrl(item.sourceLocaleId), item.clientData.Path));
+                list.Add(string.Format(ExternalLinkTemplate, item.clientData.ItemId.ContentEditorUrl(item.sourceLocaleId), HttpUtility.HtmlEncode(item.clientData.Path)));
                 list.Add(GetLanguage(item.sourceLocaleId));
                 list.Add(GetLanguage(item.targetLocaleIds?.FirstOrDefault()));
                 list.Add(string.Format(ExternalLinkTemplate, item.clientData.ItemId.ContentEditorUrl(item.sourceLocaleId, item.clientData.SourceVersion.GetValueOrDefault()), item.clientData.SourceVersion));
                 list.Add(string.Format(ExternalLinkTemplate, item.clientData.ItemId.ContentEditorUrl(item.sourceLocaleId, item.clientData.TargetVersion.GetValueOrDefault()), item.clientData.TargetVersion));
-                list.Add(string.Format(ExternalLinkTemplate, item.translationJobUid.JobUrl(profile.ProjectId, accountId), item.translationJobName));
-                list.Add(item.clientUserId);
+                list.Add(string.Format(ExternalLinkTemplate, item.translationJobUid.JobUrl(profile.ProjectId, accountId), HttpUtility.HtmlEncode(item.translationJobName)));
+                list.Add(HttpUtility.HtmlEncode(item.clientUserId));
                 list.Add(item.actionType.CapitalizeFirstLetter().ReplaceUnderscoreWithSpace());
                 list.Add(string.Format(DateFormatString, DateUtil.ToIsoDate(item.actionTime), item.actionTime.ToString(LongDateFormat), item.actionTime.ToString(ShortDateFormat)));
-                list.Add(item.description);
+                list.Add(HttpUtility.HtmlEncode(item.description));
                 root.data.Add(list);
             }
 

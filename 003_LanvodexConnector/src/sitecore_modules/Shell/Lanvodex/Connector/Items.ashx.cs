@@ -195,7 +195,7 @@ namespace Lanvodex.Connector.sitecore_modules.Shell.Lanvodex.Connector
 
     private const string MediaFileType = "Media File";
 
-    private const string LongDateFormat = "dd MMM, yyyy HH:mm:ss tt";
+    private const string LongDateFormat = "dd MMM, yyyy hh:mm:ss tt";
 
     private const string ShortDateFormat = "dd MMM, yyyy";
 
