@@ -185,8 +185,10 @@ namespace Lanvodex.Cms.Sdk
 
         void ReconnectTimerCallback(object state)
         {
-            // Skips the attempt if the socket is already open or still connecting.
-            if (websocket.State == WebSocketState.Connecting || websocket.State == WebSocketState.Open)
+            // Skips the attempt if the socket is already open or still connecting, or if a
+            // permanent disconnect came after the timer was armed.
+            if (websocket.State == WebSocketState.Connecting || websocket.State == WebSocketState.Open
+                || disconnectReason == DisconnectReason.ServerEnforcedDisconnect || disconnectReason == DisconnectReason.AuthenticationError)
             {
                 return;
             }

@@ -19,9 +19,8 @@ namespace Lanvodex.Cms.Sdk.Upload
 			{
 				client.Headers.Add(ContentTypeHeader, "application/json");
 				byte[] responseBytes = client.UploadData(uri, "POST", dataBytes);
-				// Encoding.Default is the system ANSI code page, so non-ASCII characters in the
-				// response may decode differently from the UTF-8 request.
-				string responseString = Encoding.Default.GetString(responseBytes);
+				// The response is UTF-8 JSON, like the request.
+				string responseString = Encoding.UTF8.GetString(responseBytes);
 				return JsonConvert.DeserializeObject<ApiResponse>(responseString);
 			}
 		}
@@ -40,7 +39,7 @@ namespace Lanvodex.Cms.Sdk.Upload
 				// ToArray copies the whole stream whatever its position. With no method given,
 				// WebClient sends POST.
 				byte[] responseBytes = client.UploadData(uri, stream.ToArray());
-				string responseString = Encoding.Default.GetString(responseBytes);
+				string responseString = Encoding.UTF8.GetString(responseBytes);
 				return JsonConvert.DeserializeObject<ApiResponse>(responseString);
 			}
 		}
