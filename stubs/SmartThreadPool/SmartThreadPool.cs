@@ -48,6 +48,15 @@ namespace Amib.Threading
             return result;
         }
 
+        /// <summary>Drops the work items not started yet; the workers end once the queue is empty.</summary>
+        public void Shutdown()
+        {
+            lock (queue)
+            {
+                queue.Clear();
+            }
+        }
+
         public static void WaitAll(IWaitableResult[] results)
         {
             foreach (var result in results)

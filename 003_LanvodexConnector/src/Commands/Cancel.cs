@@ -84,8 +84,9 @@ namespace Lanvodex.Connector.Commands
 
             LanvodexLogger.Log.Info($"Deleted fileUri=\"{group.Key}\" from lanvodex");
           }
-          catch (Exception)
+          catch (Exception ex)
           {
+            LanvodexLogger.Log.Error($"Failed to delete fileUri=\"{group.Key}\" from lanvodex", ex);
             SheerResponse.Alert(Sitecore.Globalization.Translate.Text("Failed to delete file from Lanvodex, it may have been already deleted."));
           }
         }

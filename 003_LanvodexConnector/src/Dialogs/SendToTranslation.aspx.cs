@@ -144,7 +144,8 @@ namespace Lanvodex.Connector.Dialogs
                         string.Join(", ", targetLanguages.Select(x => x.Name))));
 
 
-                Task.Run(() => ProcessQueue(profile, job, authorize));
+                Task.Run(() => ProcessQueue(profile, job, authorize)).ContinueWith(
+                    task => LanvodexLogger.Log.Error("Bulk Translation: submitting failed", task.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
         }
 
@@ -173,7 +174,7 @@ namespace Lanvodex.Connector.Dialogs
 
             var updateJob = new UpdateJob
             {
-                jobName = ((ListItem) this.ExistingJobs.SelectedItem).Value.Split('|')[1],
+                jobName = ((ListItem) this.ExistingJobs.SelectedItem).Value.Split(new[] { '|' }, 2)[1],
                 description = this.ExistingJobDescription.Value,
                 dueDate =
                     DateUtil.ParseDateTime(this.ExistingJobDueDate.Value, DateTime.Now.AddDays(7)).ToUniversalTime()

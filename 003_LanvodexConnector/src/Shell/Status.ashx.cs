@@ -55,7 +55,7 @@ namespace Lanvodex.Connector.Shell
             }
 
             var queueItemsForLanguage = queue.GetAllItems(id, profile.SourceLanguage, targetLanguage).ToList();
-            if (!queueItemsForLanguage.Any())
+            if (!queueItemsForLanguage.Any(x => x.MediaContent == false))
             {
                 return;
             }

@@ -22,20 +22,21 @@ namespace Lanvodex.Connector.Tasks
           return;
         }
 
-        try
-        {
-          isBusy = true;
-          var context = new ProcessQueueContext();
-          CorePipeline.Run(ProcessQueuePipelineName, context);
-        }
-        catch (Exception ex)
-        {
-          LanvodexLogger.Log.Error("QueueProcesingAgent failed to run.", ex);
-        }
-        finally
-        {
-          isBusy = false;
-        }
+        isBusy = true;
+      }
+
+      try
+      {
+        var context = new ProcessQueueContext();
+        CorePipeline.Run(ProcessQueuePipelineName, context);
+      }
+      catch (Exception ex)
+      {
+        LanvodexLogger.Log.Error("QueueProcesingAgent failed to run.", ex);
+      }
+      finally
+      {
+        isBusy = false;
       }
     }
   }

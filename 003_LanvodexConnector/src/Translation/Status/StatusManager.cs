@@ -136,7 +136,8 @@ namespace Lanvodex.Connector.Translation.Status {
             FileStatus status = null;
             try {
                 status = translator.GetFileStatus(fileUri);
-            } catch {
+            } catch (Exception e) {
+                LanvodexLogger.Log.Error(string.Format("Could not get file status from lanvodex fileUri=\"{0}\"", fileUri), e);
             }
             return status;
         }

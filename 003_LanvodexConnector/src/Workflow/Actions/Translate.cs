@@ -65,7 +65,17 @@ namespace Lanvodex.Connector.Workflow.Actions
                 LanvodexLogger.Log.Debug($"Workflow Action translation cancelled as the job could not be found: itemPath=\"{item.Paths.FullPath}\", itemID=\"{item.ID}\", jobName\"{jobName}\"");
                 return;
             }
-            asyncCall.BeginInvoke(profile, list.First(), /* authorizeJob */ false, null, null);
+            asyncCall.BeginInvoke(profile, list.First(), /* authorizeJob */ false, result =>
+            {
+                try
+                {
+                    asyncCall.EndInvoke(result);
+                }
+                catch (Exception e)
+                {
+                    LanvodexLogger.Log.Error($"Workflow Action translation failed: itemPath=\"{item.Paths.FullPath}\", itemID=\"{item.ID}\"", e);
+                }
+            }, null);
         }
 
 

@@ -30,6 +30,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.ProcessQueue
       }
 
       SmartThreadPool.WaitAll(taskCompleted.ToArray());
+      smartThreadPool.Shutdown();
 
       LanvodexLogger.Log.Info("Completed downloading translated items");
     }

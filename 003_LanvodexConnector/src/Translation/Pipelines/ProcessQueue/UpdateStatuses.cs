@@ -43,6 +43,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.ProcessQueue
       }
 
       SmartThreadPool.WaitAll(taskCompleted.ToArray());
+      smartThreadPool.Shutdown();
 
       LanvodexLogger.Log.Info("Completed checking translation progress");
     }

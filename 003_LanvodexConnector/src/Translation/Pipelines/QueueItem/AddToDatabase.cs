@@ -7,9 +7,9 @@ using Lanvodex.Connector.Model;
 namespace Lanvodex.Connector.Translation.Pipelines.QueueItem {
     public class AddToDatabase : IQueueItemProcessor {
         public void Process(QueueItemContext args) {
-            Assert.ArgumentNotNull(args, "SourceItem");
-            Assert.ArgumentNotNull(args, "SourceLanguage");
-            Assert.ArgumentNotNull(args, "TargetLanguages");
+            Assert.ArgumentNotNull(args.SourceItem, "SourceItem");
+            Assert.ArgumentNotNull(args.SourceLanguage, "SourceLanguage");
+            Assert.ArgumentNotNull(args.TargetLanguages, "TargetLanguages");
 
             var queue = new TranslationQueue();
             try {

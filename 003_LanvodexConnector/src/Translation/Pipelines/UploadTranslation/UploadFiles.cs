@@ -78,6 +78,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.UploadTranslation
         taskCompleted.Add(item.FileUri, smartThreadPool.QueueWorkItem(UploadFileInContext, items));
       }
       SmartThreadPool.WaitAll(taskCompleted.Values.ToArray<IWaitableResult>());
+      smartThreadPool.Shutdown();
 
       LanvodexLogger.Log.Debug(string.Format("{0} files were uploaded", taskCompleted.Count));
 
