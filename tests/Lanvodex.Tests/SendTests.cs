@@ -140,21 +140,21 @@ namespace Lanvodex.Tests
         [Fact]
         public void MediaItemGetsItsOwnRowAndIsUploadedToTheMediaProject()
         {
+            Func<string, string[]> sendWithout = language =>
+            {
+                var wizard = new Wizard(Media);
+                wizard.Next();
+                wizard.Next();
+                wizard.Next();
+                return wizard.Next("+tl_", "-" + language, "JobName=Media " + Guid.NewGuid().ToString("N"), "AuthorizeJob=1");
+            };
             var since = Now();
-            var wizard = new Wizard(Media);
-            wizard.Next();
-            wizard.Next();
-            wizard.Next();
-            Assert.Empty(wizard.Next("+tl_", "-de-DE", "JobName=Media " + Guid.NewGuid().ToString("N"), "AuthorizeJob=1"));
+            Assert.Empty(sendWithout("de-DE"));
             Until(() => Rows(Media, since, "MediaContent=1 AND FileUri LIKE '%_en.png'") == "fr-FR Pushed sitecore\\admin");
             Assert.Contains(Cloud("files?projectId=media-project"), f => ((string)f["fileUri"]).EndsWith("Facebook_FD0E6FFC_en.png") && f["locales"].Any(l => (string)l["localeId"] == "fr-FR"));
 
             since = Now();
-            wizard = new Wizard(Media);
-            wizard.Next();
-            wizard.Next();
-            wizard.Next();
-            Assert.Empty(wizard.Next("+tl_", "-fr-FR", "JobName=Media " + Guid.NewGuid().ToString("N"), "AuthorizeJob=1"));
+            Assert.Empty(sendWithout("fr-FR"));
             Until(() => Rows(Media, since, "MediaContent=0 AND TargetLanguage='de-DE' AND FileUri LIKE '%_en.xml'") == "de-DE Pulled sitecore\\admin");
         }
 

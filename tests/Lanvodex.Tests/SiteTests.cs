@@ -35,8 +35,16 @@ namespace Lanvodex.Tests
             Assert.DoesNotContain("Home", Site.Get("/api/translation/Items", null));
             const string Layout = "{594C9A63-E56D-4D2F-8830-A4460840E5A0}";
             Shell.Run(Layout, "item:moveto(target=" + Shell.TestItem + ")");
-            var json = Site.Get("/api/translation/Items", Site.Client);
-            Shell.Run(Layout, "item:moveto(target={9E585AED-D5C2-4481-ACE4-F3F0E317A70F})");
+            string json;
+            try
+            {
+                json = Site.Get("/api/translation/Items", Site.Client);
+            }
+            finally
+            {
+                Shell.Run(Layout, "item:moveto(target={9E585AED-D5C2-4481-ACE4-F3F0E317A70F})");
+            }
+
             Assert.Contains("\"label\":\"Home\"", json);
             Assert.Contains("\"value\":\"sitecore/content/Home/About-Launch-Sitecore/Getting-Started\"", json);
             Assert.DoesNotContain("Glossary/Layout", json);

@@ -2,7 +2,8 @@
  * Exports an item's translatable fields to an indented UTF-8 XML file under ~/temp by running the
  * exportItemXml pipeline. It decides whether the item needs translation by hashing the
  * concatenated values of its translatable fields; without a profile none are. An export that wrote
- * no fields deletes its file and returns an empty path. The profile comes from the caller or from a lookup in master.
+ * no fields deletes its file and returns an empty path. The profile comes from the caller or from a
+ * lookup in master.
  */
 using System;
 using System.Linq;
