@@ -124,7 +124,7 @@ namespace Lanvodex.Cms.Sdk
 		/// Any exception during the upload is swallowed and reported only as a false return; the
 		/// server's response body is discarded.
 		/// </summary>
-		public bool SendError(string uri, string rid, string messages)
+		public bool SendError(string uri, string rid, string message)
 		{
 			try
 			{
@@ -134,7 +134,7 @@ namespace Lanvodex.Cms.Sdk
 					uri = uri,
 					rid = rid,
 					httpCode = 500,
-					messages = new string[] { messages }
+					messages = new string[] { message }
 				};
 
 				UploadManager.UploadData(GetUploadChannelUri(rid), JsonConvert.SerializeObject(errorMsg));

@@ -14,16 +14,16 @@ namespace Lanvodex.Cms.Sdk.Command
         /// Each entry is a prototype that is cloned for every message, so the shared instances are
         /// never changed.
         /// </summary>
-        private static readonly List<BaseCommand> commandTypes;
+        private static readonly List<BaseCommand> commandPrototypes;
 
         static CommandParser()
         {
-            commandTypes = new List<BaseCommand>();
-            commandTypes.Add(new GetHtmlCommand());
-            commandTypes.Add(new GetResourceCommand());
-            commandTypes.Add(new AuthenticationError());
-            commandTypes.Add(new AuthenticationSuccess());
-            commandTypes.Add(new Disconnect());
+            commandPrototypes = new List<BaseCommand>();
+            commandPrototypes.Add(new GetHtmlCommand());
+            commandPrototypes.Add(new GetResourceCommand());
+            commandPrototypes.Add(new AuthenticationError());
+            commandPrototypes.Add(new AuthenticationSuccess());
+            commandPrototypes.Add(new Disconnect());
         }
 
         public BaseCommand Parse(string json)
@@ -33,13 +33,13 @@ namespace Lanvodex.Cms.Sdk.Command
             BaseCommand baseCommand = JsonConvert.DeserializeObject<BaseCommand>(json);
 
             // Comparison is ordinal and case-sensitive; the first matching prototype wins.
-            var value = commandTypes.FirstOrDefault(x => x.CommandName == baseCommand.cmd);
+            var prototype = commandPrototypes.FirstOrDefault(x => x.CommandName == baseCommand.cmd);
 
-            if (value != null)
+            if (prototype != null)
             {
-                BaseCommand bc = value.Clone() as BaseCommand;
-                bc.Initialize(baseCommand);
-                return bc;
+                BaseCommand command = prototype.Clone() as BaseCommand;
+                command.Initialize(baseCommand);
+                return command;
             }
             return null;
         }
