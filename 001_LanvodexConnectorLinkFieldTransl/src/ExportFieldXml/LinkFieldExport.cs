@@ -3,6 +3,7 @@ using Sitecore.Data.Fields;
 using Sitecore.Data.Items;
 using static Sitecore.DateUtil;
 using Lanvodex.Connector.Diagnostics;
+using Lanvodex.Connector.Translation;
 using Lanvodex.Connector.Translation.Pipelines.ExportFieldXml;
 using Sitecore.Xml;
 
@@ -48,11 +49,11 @@ namespace Lanvodex.Connector.LinkFieldTranslator.Translation.Pipelines.ExportFie
             writer.WriteAttributeString("path", string.Empty, item.Paths.Path);
             writer.WriteAttributeString("key", string.Empty, item.Name);
             writer.WriteAttributeString("itemid", string.Empty, item.ID.ToString());
-            writer.WriteAttributeString("fieldid", string.Empty, $"{field.ID}#{attribute}");
+            writer.WriteAttributeString(ModuleConstants.FieldIdAttribute, string.Empty, $"{field.ID}#{attribute}");
             writer.WriteAttributeString("fieldname", string.Empty, $"{field.Name}#{attribute}");
             writer.WriteAttributeString("updated", string.Empty, ToIsoDate(item.Statistics.Updated));
 
-            writer.WriteStartElement("txt", string.Empty);
+            writer.WriteStartElement(ModuleConstants.TextTag, string.Empty);
             writer.WriteCData(xml.FirstChild.Attributes[attribute].Value);
             writer.WriteEndElement();
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using Lanvodex.Connector.Diagnostics;
+using Lanvodex.Connector.Translation;
 using Lanvodex.Connector.Translation.Pipelines.ImportFieldXml;
 using Sitecore.Xml;
 
@@ -11,9 +12,9 @@ namespace Lanvodex.Connector.LinkFieldTranslator.Translation.Pipelines.ImportFie
         {
             foreach (var node in args.Nodes)
             {
-                if (args.FieldId == node.Attributes["fieldid"].Value)
+                if (args.FieldId == node.Attributes[ModuleConstants.FieldIdAttribute].Value)
                 {
-                    var partialFieldNodes = args.Nodes.Where(x => x.Attributes["fieldid"].Value.StartsWith(args.FieldId + "#")).ToList();
+                    var partialFieldNodes = args.Nodes.Where(x => x.Attributes[ModuleConstants.FieldIdAttribute].Value.StartsWith(args.FieldId + "#")).ToList();
 
                     if (partialFieldNodes.Any())
                     {
@@ -23,7 +24,7 @@ namespace Lanvodex.Connector.LinkFieldTranslator.Translation.Pipelines.ImportFie
                         {
                             foreach (var partialFieldNode in partialFieldNodes)
                             {
-                                var fieldId = partialFieldNode.Attributes["fieldid"].Value;
+                                var fieldId = partialFieldNode.Attributes[ModuleConstants.FieldIdAttribute].Value;
                                 var attribute = fieldId.Substring(fieldId.IndexOf("#", System.StringComparison.Ordinal) + 1);
 
                                 if (xmlDoc.FirstChild.Attributes[attribute] != null)
