@@ -22,7 +22,7 @@ namespace Lanvodex.Connector.Callback
         public CallbackProcessor()
         {
             this._queue = new TranslationQueue();
-            this._downloadService = new DownloadService("Callback");
+            this._downloadService = new DownloadService(ModuleConstants.CallingContext.Callback);
             this._profileService = new ProfileService();
             this._statusManager = new StatusManager();
             this._db = Database.GetDatabase("master");
@@ -79,7 +79,7 @@ namespace Lanvodex.Connector.Callback
             var queuedItem = queuedItems.First();
             _statusManager.DisableCaching();
             var status = _statusManager.QueryStatus(queuedItem, profile);
-            bool completed = _statusManager.GetPercentComplete(status) == 100;
+            bool completed = _statusManager.GetPercentComplete(status) == ModuleConstants.TranslationComplete;
             _downloadService.DownloadItem(queuedItem, completed);
         }
     }

@@ -30,14 +30,14 @@ namespace Lanvodex.Connector.Callback
             if (item == null)
                 return string.Empty;
 
-            var token = item["Callback Token"];
+            var token = item[ModuleConstants.CallbackTokenSetting];
             if (string.IsNullOrEmpty(token))
             {
                 token = System.Guid.NewGuid().ToString();
                 using (new SecurityDisabler())
                 {
                     item.Editing.BeginEdit();
-                    item["Callback Token"] = token;
+                    item[ModuleConstants.CallbackTokenSetting] = token;
                     item.Editing.EndEdit();
                 }
             }

@@ -26,7 +26,7 @@ namespace Lanvodex.Connector.Commands
       try
       {
         var queue = new TranslationQueue();
-        queue.DeleteAllIems();
+        queue.DeleteAllItems();
 
         var profileService = new ProfileService();
 

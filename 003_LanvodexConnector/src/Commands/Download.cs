@@ -29,25 +29,24 @@ namespace Lanvodex.Connector.Commands
             if (profile == null)
                 return;
 
-            var queuedItem = queue.GetAllItems(item.ID, profile.SourceLanguage, targetLanguage).ToList();
+            var queuedItems = queue.GetAllItems(item.ID, profile.SourceLanguage, targetLanguage).ToList();
 
-            if (!queuedItem.Any())
+            if (!queuedItems.Any())
                 return;
             
 
-            var downloadService = new DownloadService("Command");
-            var queueItemForDownload = queuedItem.OrderByDescending(x => x.Created).First(x => !x.MediaContent);
+            var downloadService = new DownloadService(ModuleConstants.CallingContext.Command);
+            var queueItemForDownload = queuedItems.OrderByDescending(x => x.Created).First(x => !x.MediaContent);
             LanvodexLogger.Log.Info(string.Format("User requested download of itemPath=\"{0}\", itemID=\"{1}\", sitecore targetLanguage=\"{2}\", Profile=\"{3}\"", queueItemForDownload.Path, queueItemForDownload.ItemId, queueItemForDownload.TargetLanguage, profile.Name));
             var result = downloadService.DownloadItem(queueItemForDownload, false);
 
-            var mediaItem = queuedItem.OrderByDescending(x => x.Created).FirstOrDefault(x => x.MediaContent);
+            var mediaItem = queuedItems.OrderByDescending(x => x.Created).FirstOrDefault(x => x.MediaContent);
             if (mediaItem != null)
             {
                 downloadService.DownloadItem(mediaItem, false);
             }
 
-            var response = "item:load(id=" + item.ID + ")";
-            Sitecore.Context.ClientPage.SendMessage(this, response);
+            Sitecore.Context.ClientPage.SendMessage(this, "item:load(id=" + item.ID + ")");
 
             var lang = LanguageManager.GetLanguage(targetLanguage);
             if (result)

@@ -10,13 +10,13 @@ using Lanvodex.Api.File;
 using Lanvodex.Api.Project;
 using Lanvodex.Connector.Diagnostics;
 using Lanvodex.Connector.Model;
+using Lanvodex.Connector.Translation;
 using Lanvodex.Connector.Translation.Profile;
 
 namespace Lanvodex.Connector.Commands
 {
     public class Test : Command
     {
-        private const string ProfileTemplateId = "{EDEEEE96-3846-4A65-AEBF-32343BD78824}";
 
         public override void Execute(CommandContext context)
         {
@@ -32,10 +32,10 @@ namespace Lanvodex.Connector.Commands
                 queue.GetAllItems();
                 var sb = new StringBuilder();
 
-                var profiles = new ProfileService();
-                foreach (TranslationProfile profile in profiles.GetAllProfiles())
+                var profileService = new ProfileService();
+                foreach (TranslationProfile profile in profileService.GetAllProfiles())
                 {
-                    if (item.TemplateID.ToString() != ProfileTemplateId || item.Name == profile.Name)
+                    if (item.TemplateID != ModuleConstants.ProfileTemplateId || item.Name == profile.Name)
                     {
                         var service = profile.GetTranslator();
 

@@ -24,7 +24,7 @@ namespace Lanvodex.Connector.Configuration
         return string.Empty;
       }
 
-      bucketName = bucketItem["Bucket Name"];
+      bucketName = bucketItem[ModuleConstants.BucketNameSetting];
 
       if (!string.IsNullOrEmpty(bucketName))
       {
@@ -36,7 +36,7 @@ namespace Lanvodex.Connector.Configuration
       using (new SecurityDisabler())
       {
         bucketItem.Editing.BeginEdit();
-        bucketItem["Bucket Name"] = bucketName;
+        bucketItem[ModuleConstants.BucketNameSetting] = bucketName;
         bucketItem.Editing.EndEdit();
       }
 

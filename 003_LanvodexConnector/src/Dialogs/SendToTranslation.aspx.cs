@@ -11,6 +11,7 @@ using Lanvodex.Api.Model;
 using Lanvodex.Connector.Diagnostics;
 using Lanvodex.Connector.Dialogs.Pages;
 using Lanvodex.Connector.Model;
+using Lanvodex.Connector.Translation;
 using Lanvodex.Connector.Translation.Pipelines.ProcessQueue;
 using Lanvodex.Connector.Translation.Pipelines.QueueTranslation;
 using Lanvodex.Connector.Translation.Profile;
@@ -116,7 +117,7 @@ namespace Lanvodex.Connector.Dialogs
                 Context.ClientPage.ClientResponse.Refresh(this.Exclusions);
                 new ExclusionsPage().Process(this.GetSourceItem(), this.Exclusions, this.Templates,
                     this.TranslateSubitems.Checked,
-                    Context.ClientPage.ClientRequest.Form["RelatedItems"]);
+                    Context.ClientPage.ClientRequest.Form[ModuleConstants.RelatedItems.Key]);
             }
 
             if (page == StatusPageId)
@@ -153,7 +154,7 @@ namespace Lanvodex.Connector.Dialogs
         {
 
             string jobId;
-            var localeSchemeKey = this.Tabs.Active == 0 ? TargetLanguagePrefix : ExistingTargetLanguagePrefix;
+            var localePrefix = this.Tabs.Active == 0 ? TargetLanguagePrefix : ExistingTargetLanguagePrefix;
             if (this.Tabs.Active == 0)
             {
                 var createJob = new CreateJob
@@ -163,18 +164,18 @@ namespace Lanvodex.Connector.Dialogs
                     dueDate =
                         DateUtil.ParseDateTime(this.JobDueDate.Value, DateTime.Now.AddDays(7)).ToUniversalTime()
                             .ToString("o"),
-                    targetLocaleIds = GetLanvodexTargetLocales(profile, localeSchemeKey)
+                    targetLocaleIds = GetLanvodexTargetLocales(profile, localePrefix)
                 };
                 var createdJob = jobApiClient.Create(createJob);
                 LanvodexLogger.Log.Info($"Job created: jobName=\"{createJob.jobName}\", jobUid={createdJob.translationJobUid}");
                 return createdJob;
             }
 
-            jobId = ((ListItem) this.ExistingJobs.SelectedItem).Value.Split('|')[0];
+            jobId = this.ExistingJobs.SelectedItem.Value.Split('|')[0];
 
             var updateJob = new UpdateJob
             {
-                jobName = ((ListItem) this.ExistingJobs.SelectedItem).Value.Split(new[] { '|' }, 2)[1],
+                jobName = this.ExistingJobs.SelectedItem.Value.Split(new[] { '|' }, 2)[1],
                 description = this.ExistingJobDescription.Value,
                 dueDate =
                     DateUtil.ParseDateTime(this.ExistingJobDueDate.Value, DateTime.Now.AddDays(7)).ToUniversalTime()
@@ -293,14 +294,14 @@ namespace Lanvodex.Connector.Dialogs
                 var jobApiClient = new JobApiClient(profile.GetAuthClient(), profile.ProjectId);
                 this.ExistingJobs.Controls.Clear();
                 var jobs = jobApiClient.Get("").OrderBy(x => x.jobName);
-                var validJob = new List<Job>();
+                var validJobs = new List<Job>();
                 foreach (var job in jobs)
                 {
                     if (job.jobStatus == AwaitingAuthorizationStatus || job.jobStatus == InProgressStatus ||
                         job.jobStatus == CompletedStatus)
                     {
                         ListItem listItem = new ListItem();
-                        validJob.Add(job);
+                        validJobs.Add(job);
                         this.ExistingJobs.Controls.Add(listItem);
                         listItem.Header = $"{job.jobName} ({JobStatusDictionary.GetStatusName(job.jobStatus)})";
                         listItem.Value = job.translationJobUid + "|" + job.jobName;
@@ -311,11 +312,11 @@ namespace Lanvodex.Connector.Dialogs
                 const int furtherdays = 7;
                 this.JobDueDate.Value = DateUtil.ToIsoDate(DateTime.Now.AddDays(furtherdays));
 
-                if (validJob.Any())
+                if (validJobs.Any())
                 {
-                    this.ExistingJobDueDate.Value = DateUtil.ToIsoDate(DateUtil.ParseDateTime(validJob.First().dueDate,
+                    this.ExistingJobDueDate.Value = DateUtil.ToIsoDate(DateUtil.ParseDateTime(validJobs.First().dueDate,
                         DateTime.Now.AddDays(furtherdays)));
-                    this.ExistingJobDescription.Value = validJob.First().description ?? string.Empty;
+                    this.ExistingJobDescription.Value = validJobs.First().description ?? string.Empty;
                 }
                 this.AuthorizeJob.Checked = profile.AuthorizeContent;
                 this.AuthorizeExistingJob.Checked = profile.AuthorizeContent;
@@ -371,8 +372,7 @@ namespace Lanvodex.Connector.Dialogs
         {
             var itemId = WebUtil.GetQueryString(ItemIdParameter);
             var sourceLanguage = WebUtil.GetQueryString(SourceLanguageParameter);
-            var item = Context.ContentDatabase.GetItem(itemId, LanguageManager.GetLanguage(sourceLanguage));
-            return item;
+            return Context.ContentDatabase.GetItem(itemId, LanguageManager.GetLanguage(sourceLanguage));
         }
 
         private List<string> GetSelectedItems()
@@ -414,7 +414,7 @@ namespace Lanvodex.Connector.Dialogs
                 return;
             }
             var jobApiClient = new JobApiClient(profile.GetAuthClient(), profile.ProjectId);
-            var job = jobApiClient.GetById(((ListItem) this.ExistingJobs.SelectedItem).Value.Split('|')[0]);
+            var job = jobApiClient.GetById(this.ExistingJobs.SelectedItem.Value.Split('|')[0]);
             if (job == null)
             {
                 return;

@@ -2,6 +2,7 @@ using Sitecore.Data.Items;
 using System.Collections.Generic;
 using System.Linq;
 using Lanvodex.Connector.Extensions;
+using Lanvodex.Connector.Translation;
 
 namespace Lanvodex.Connector.Dialogs
 {
@@ -22,7 +23,7 @@ namespace Lanvodex.Connector.Dialogs
                 {
                     items.Add(descendant);
 
-                    if ((translateRelated != "None") && (translateRelated != null))
+                    if ((translateRelated != ModuleConstants.RelatedItems.None) && (translateRelated != null))
                     {
                         foreach (Item relatedItem in descendant.GetRelatedItems(translateRelated))
                         {
@@ -31,7 +32,7 @@ namespace Lanvodex.Connector.Dialogs
                     }
                 }
             }
-            else if ((translateRelated != "None") && (translateRelated != null))
+            else if ((translateRelated != ModuleConstants.RelatedItems.None) && (translateRelated != null))
             {
                 foreach (Item relatedItem in rootItem.GetRelatedItems(translateRelated))
                 {

@@ -4,6 +4,7 @@ using Sitecore;
 using Sitecore.Data.Items;
 using Sitecore.Links;
 using Sitecore.Layouts;
+using Lanvodex.Connector.Translation;
 using RenderingReference = Sitecore.Layouts.RenderingReference;
 
 namespace Lanvodex.Connector.Extensions
@@ -27,7 +28,7 @@ namespace Lanvodex.Connector.Extensions
     
     public static IEnumerable<Item> GetRelatedItems(this Item item, string mode)
     {
-      if (mode.StartsWith("DataSource"))
+      if (mode.StartsWith(ModuleConstants.RelatedItems.DataSource))
       {
         return GetDataSourceRelatedItems(item, mode);
       }
@@ -47,7 +48,7 @@ namespace Lanvodex.Connector.Extensions
           .Select(i => item.Database.GetItem(i))
           .Where(i => i != null).ToList();
 
-        if (mode == "DataSourceWithChild")
+        if (mode == ModuleConstants.RelatedItems.DataSourceWithChild)
         {
           var children = new List<Item>();
           foreach (var i in relatedItems)

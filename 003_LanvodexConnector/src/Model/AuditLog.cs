@@ -18,6 +18,7 @@ using Sitecore.Diagnostics;
 using Sitecore.Pipelines;
 using Lanvodex.Api.Model;
 using Lanvodex.Connector.Diagnostics;
+using Lanvodex.Connector.Translation;
 
 namespace Lanvodex.Connector.Model
 {
@@ -112,7 +113,7 @@ namespace Lanvodex.Connector.Model
             {
                 var client = Context.User;
                 // Appending an empty string turns the item id into its string form.
-                var log = new AuditLogBuilder(profile.BucketName, "UPLOAD", client.Name, sitecoreItem.ID + "", item.FileUri, sitecoreItem.Paths.FullPath)
+                var log = new AuditLogBuilder(profile.BucketName, ModuleConstants.Audit.Upload, client.Name, sitecoreItem.ID + "", item.FileUri, sitecoreItem.Paths.FullPath)
                     .WithSourceLocale(item.SourceLanguage)
                     .WithSourceVersion(sitecoreItem.Version.Number)
                     .WithJob(translationJobName, translationJobUid, translationJobAuthorized, batchUid);
@@ -142,7 +143,7 @@ namespace Lanvodex.Connector.Model
 
             // Download events carry the target version instead of the source version, plus the
             // source label passed in by the caller.
-            var log = new AuditLogBuilder(profile.BucketName, "DOWNLOAD", client.Name, sitecoreItem.ID + "", item.FileUri, sitecoreItem.Paths.FullPath)
+            var log = new AuditLogBuilder(profile.BucketName, ModuleConstants.Audit.Download, client.Name, sitecoreItem.ID + "", item.FileUri, sitecoreItem.Paths.FullPath)
                     .WithSourceLocale(item.SourceLanguage)
                     .WithTargetLocale(item.TargetLanguage)
                     .WithTargetVersion(sitecoreItem.Version.Number)
@@ -159,7 +160,7 @@ namespace Lanvodex.Connector.Model
 
             // Lock and unlock events record the same item version number as both the source and
             // the target version.
-            var log = new AuditLogBuilder(profile.BucketName, "LOCK", client.Name, sitecoreItem.ID + "", item.FileUri, sitecoreItem.Paths.FullPath)
+            var log = new AuditLogBuilder(profile.BucketName, ModuleConstants.Audit.Lock, client.Name, sitecoreItem.ID + "", item.FileUri, sitecoreItem.Paths.FullPath)
                 .WithTargetLocale(item.TargetLanguage)
                 .WithTargetVersion(sitecoreItem.Version.Number)
                 .WithSourceLocale(item.SourceLanguage)
@@ -174,7 +175,7 @@ namespace Lanvodex.Connector.Model
         {
             var client = Context.User;
 
-            var log = new AuditLogBuilder(profile.BucketName, "UNLOCK", client.Name, sitecoreItem.ID + "", item.FileUri, sitecoreItem.Paths.FullPath)
+            var log = new AuditLogBuilder(profile.BucketName, ModuleConstants.Audit.Unlock, client.Name, sitecoreItem.ID + "", item.FileUri, sitecoreItem.Paths.FullPath)
                 .WithTargetLocale(item.TargetLanguage)
                 .WithTargetVersion(sitecoreItem.Version.Number)
                 .WithSourceLocale(item.SourceLanguage)
@@ -190,7 +191,7 @@ namespace Lanvodex.Connector.Model
             var client = Context.User;
             // Cancel events list every requested target language but carry no job data or
             // description.
-            var log = new AuditLogBuilder(profile.BucketName, "CANCEL", client.Name, sitecoreItem.ID + "", item.FileUri, sitecoreItem.Paths.FullPath)
+            var log = new AuditLogBuilder(profile.BucketName, ModuleConstants.Audit.Cancel, client.Name, sitecoreItem.ID + "", item.FileUri, sitecoreItem.Paths.FullPath)
                 .WithSourceLocale(item.SourceLanguage)
                 .WithSourceVersion(sitecoreItem.Version.Number);
             AddCommonDataInAuditLog(log, item, profile);
@@ -205,7 +206,7 @@ namespace Lanvodex.Connector.Model
             var client = Context.User;
             // Profile events have no queued item, so the file URI is an empty string and only the
             // profile name is added as client data.
-            var log = new AuditLogBuilder(profile.BucketName, "PROFILE_UPDATED", client.Name, sitecoreItem.ID + "", string.Empty, sitecoreItem.Paths.FullPath);
+            var log = new AuditLogBuilder(profile.BucketName, ModuleConstants.Audit.ProfileUpdated, client.Name, sitecoreItem.ID + "", string.Empty, sitecoreItem.Paths.FullPath);
             AddCommonDataInAuditLog(log, profile);
 
             ThreadPool.QueueUserWorkItem(task => AuditInBackground((AuditLog)log));
@@ -214,7 +215,7 @@ namespace Lanvodex.Connector.Model
         public void LogProfileDeletion(Sitecore.Data.Items.Item sitecoreItem, TranslationProfile profile)
         {
             var client = Context.User;
-            var log = new AuditLogBuilder(profile.BucketName, "PROFILE_DELETED", client.Name, sitecoreItem.ID + "", string.Empty, sitecoreItem.Paths.FullPath);
+            var log = new AuditLogBuilder(profile.BucketName, ModuleConstants.Audit.ProfileDeleted, client.Name, sitecoreItem.ID + "", string.Empty, sitecoreItem.Paths.FullPath);
             AddCommonDataInAuditLog(log, profile);
 
             ThreadPool.QueueUserWorkItem(task => AuditInBackground((AuditLog)log));

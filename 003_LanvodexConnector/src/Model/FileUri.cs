@@ -24,7 +24,7 @@ namespace Lanvodex.Connector.Model
 
         public override string ToString()
         {
-            string result = string.Format("{0}_{1}_{2}.{3}", itemPath, itemId, sourceLanguage, fileFormat);
+            string result = string.Format(Translation.ModuleConstants.FileNamePattern, itemPath, itemId, sourceLanguage, fileFormat);
             
             if (result.Length > MaxLength)
             {

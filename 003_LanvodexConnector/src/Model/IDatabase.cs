@@ -11,7 +11,7 @@ namespace Lanvodex.Connector.Model
         int Update<T>(Sql sql);
         int Execute(string sql, params object[] args);
         T SingleOrDefault<T>(string sql, params object[] args);
-        IEnumerable<T> Query<T>(Sql append);
+        IEnumerable<T> Query<T>(Sql sql);
         Page<T> Page<T>(long page, long itemsPerPage, Sql sql);
         int Update(string tableName, string primaryKeyName, object poco);
 

@@ -82,19 +82,19 @@ namespace Lanvodex.Connector.Model
         private void InitializeProfile(Item item, Database database)
         {
             Name = item.Name;
-            ApiUrl = item["Api Url"];
-            UserIdentifier = item["User Identifier"];
-            TokenSecret = item["Token Secret"];
-            AuthorizeContent = MainUtil.GetBool(item["Auto authorize content"], false);
-            ProjectId = item["Project Id"];
+            ApiUrl = item[ModuleConstants.ApiUrlSetting];
+            UserIdentifier = item[ModuleConstants.UserIdentifierSetting];
+            TokenSecret = item[ModuleConstants.TokenSecretSetting];
+            AuthorizeContent = MainUtil.GetBool(item[ModuleConstants.AuthorizeContent], false);
+            ProjectId = item[ModuleConstants.ProjectIdSetting];
             CallbackUrl = BuildCallbackUrl(item, database);
             BucketName = new BucketService().GetBucketName(database);
-            RetrievalType = item["Retrieval Type"];
+            RetrievalType = item[ModuleConstants.RetrievalTypeSetting];
             if (string.IsNullOrEmpty(RetrievalType))
             {
-                RetrievalType = "pending";
+                RetrievalType = ModuleConstants.DefaultRetrievalType;
             }
-            MediaProjectId = item["Media Project Id"];
+            MediaProjectId = item[ModuleConstants.MediaProjectIdSetting];
             InitializeSiteSettings(item, database);
             InitializeFileFormats(item);
             InitializeTargetWorkflowStates(item);
@@ -114,7 +114,7 @@ namespace Lanvodex.Connector.Model
             RetrievalType = config.RetrievalType;
             if (string.IsNullOrEmpty(RetrievalType))
             {
-                RetrievalType = "pending";
+                RetrievalType = ModuleConstants.DefaultRetrievalType;
             }
             MediaProjectId = config.MediaProjectId;
           
@@ -133,13 +133,13 @@ namespace Lanvodex.Connector.Model
 
         private static string BuildCallbackUrl(Item item, Database database)
         {
-            if (string.IsNullOrEmpty(item["Callback Domain"]))
+            if (string.IsNullOrEmpty(item[ModuleConstants.CallbackUrlSetting]))
             {
                 return string.Empty;
             }
 
             var tokenService = new TokenService();
-            return string.Format(CallbackUrlTemplate, item["Callback Domain"].TrimEnd('/'), "CallbackToken", tokenService.GetCallbackToken(database));
+            return string.Format(CallbackUrlTemplate, item[ModuleConstants.CallbackUrlSetting].TrimEnd('/'), ModuleConstants.CallbackTokenParameter, tokenService.GetCallbackToken(database));
         }
 
         private static string BuildCallbackUrl(ProfileConfig config, Database database)
@@ -150,14 +150,14 @@ namespace Lanvodex.Connector.Model
             }
 
             var tokenService = new TokenService();
-            return string.Format(CallbackUrlTemplate, config.CallbackDomain.TrimEnd('/'), "CallbackToken", tokenService.GetCallbackToken(database));
+            return string.Format(CallbackUrlTemplate, config.CallbackDomain.TrimEnd('/'), ModuleConstants.CallbackTokenParameter, tokenService.GetCallbackToken(database));
         }
 
         public TranslationProfile() { }
 
         private void InitializeFileFormats(Item item)
         {
-            var supportedFileFormats = (MultilistField)item.Fields["Supported File Formats"];
+            var supportedFileFormats = (MultilistField)item.Fields[ModuleConstants.SupportedFileFormatsSetting];
             if (supportedFileFormats != null)
             {
                 SupportedFileFormats = supportedFileFormats.GetItems().Select(x => x.Name).ToArray();
@@ -171,28 +171,28 @@ namespace Lanvodex.Connector.Model
 
         private void InitializeSiteSettings(Item item, Database database)
         {
-            var source = database.GetItem(item["Source Path"]);
+            var source = database.GetItem(item[ModuleConstants.SourcePathSetting]);
             SourcePath = source == null ? NonExistingPath : source.Paths.FullPath;
 
-            var sourceLanguageItem = database.GetItem(item["Source Language"]);
+            var sourceLanguageItem = database.GetItem(item[ModuleConstants.SourceLanguageSetting]);
             SourceLanguage = sourceLanguageItem == null ? LanguageManager.DefaultLanguage.Name : sourceLanguageItem.Name;
 
             var localesList = new List<Locale>();
 
             foreach (Item child in item.Children)
             {
-                var sitecoreLocaleItem = database.GetItem(child["Sitecore Locale"]);
+                var sitecoreLocaleItem = database.GetItem(child[ModuleConstants.SitecoreLocaleSetting]);
                 if (sitecoreLocaleItem == null || sitecoreLocaleItem.Name == SourceLanguage)
                     continue;
 
                 var language = Language.Parse(sitecoreLocaleItem.Name);
 
-                var targetPath = database.GetItem(child["Target Path"]);
+                var targetPath = database.GetItem(child[ModuleConstants.TargetPathSetting]);
                 var locale = new Locale
                 {
                     Name = language.Name,
                     DisplayName = language.CultureInfo.DisplayName,
-                    LanvodexLocale = child["Lanvodex Locale"],
+                    LanvodexLocale = child[ModuleConstants.LanvodexLocaleSetting],
                     TargetPath = targetPath == null ? string.Empty : targetPath.Paths.FullPath
                 };
                 if(string.IsNullOrEmpty(locale.LanvodexLocale))
@@ -209,7 +209,7 @@ namespace Lanvodex.Connector.Model
         {
             var sb = new StringBuilder();
 
-            var translatableFields = (MultilistField)item.Fields["Translatable Fields"];
+            var translatableFields = (MultilistField)item.Fields[ModuleConstants.TranslatableFieldsSetting];
             if (translatableFields != null)
             {
                 foreach (Item field in translatableFields.GetItems())

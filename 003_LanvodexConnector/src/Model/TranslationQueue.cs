@@ -10,6 +10,7 @@ namespace Lanvodex.Connector.Model
   using Sitecore.Data.Items;
   using Translation.Profile;
   using Transfer;
+  using Translation;
 
   public class TranslationQueue : IDisposable
   {
@@ -47,7 +48,7 @@ namespace Lanvodex.Connector.Model
 
     public TranslationQueue()
     {
-      this.db = new PetaPoco.Database("SitecoreLocalization");
+      this.db = new PetaPoco.Database(ModuleConstants.ConnectionStringName);
     }
 
     public TranslationQueue(IDatabase db)
@@ -103,7 +104,7 @@ namespace Lanvodex.Connector.Model
           }
           else
           {
-            queuedItem = GetItem(item, sourceLanguage, targetLanguage, "xml");
+            queuedItem = GetItem(item, sourceLanguage, targetLanguage, XmlExporter.XmlFileFormat);
           }
 
           items.Add(queuedItem);
@@ -145,7 +146,7 @@ namespace Lanvodex.Connector.Model
         FileUri = fileUri,
         SourceDatabase = item.Database.Name,
         SourceLanguage = sourceLanguage,
-        Status = "Waiting",
+        Status = ModuleConstants.WaitingStatus,
         TargetLanguage = targetLanguage,
         SubmittedBy = GetContextUser(),
         Created = DateTime.UtcNow
@@ -265,7 +266,7 @@ namespace Lanvodex.Connector.Model
 
     public IEnumerable<QueuedItem> GetAllItems()
     {
-      return this.db.Query<QueuedItem>(Sql.Builder.Append(SelectFromTranslationQueue).Append("WHERE Status<>@0", "Deleted"));
+      return this.db.Query<QueuedItem>(Sql.Builder.Append(SelectFromTranslationQueue).Append("WHERE Status<>@0", ModuleConstants.DeletedStatus));
     }
 
     public Page<QueuedItem> FindItems(DataTablesPageRequest pageRequest)
@@ -350,7 +351,7 @@ namespace Lanvodex.Connector.Model
       return this.db.Page<QueuedItem>(page, pageRequest.DisplayLength, query);
     }
 
-    public void DeleteAllIems()
+    public void DeleteAllItems()
     {
       this.db.Execute(CleanUpQuery);
     }
@@ -364,7 +365,7 @@ namespace Lanvodex.Connector.Model
     {
       return
         this.db.Query<QueuedItem>(
-          Sql.Builder.Append(SelectFromTranslationQueue).Append("WHERE Status<>@0", "Deleted").Append("AND FileUri=@0",
+          Sql.Builder.Append(SelectFromTranslationQueue).Append("WHERE Status<>@0", ModuleConstants.DeletedStatus).Append("AND FileUri=@0",
             fileUri));
     }
 
@@ -372,7 +373,7 @@ namespace Lanvodex.Connector.Model
     {
       return
         this.db.Query<QueuedItem>(
-          Sql.Builder.Append(SelectFromTranslationQueue).Append("WHERE Status<>@0", "Deleted").Append("AND FileUri=@0",
+          Sql.Builder.Append(SelectFromTranslationQueue).Append("WHERE Status<>@0", ModuleConstants.DeletedStatus).Append("AND FileUri=@0",
             fileUri).Append("AND TargetLanguage=@0", targetLanguage));
     }
 
@@ -380,7 +381,7 @@ namespace Lanvodex.Connector.Model
     {
       return
         this.db.Query<QueuedItem>(
-          Sql.Builder.Append(SelectFromTranslationQueue).Append("WHERE Status<>@0", "Deleted").Append("AND ItemId=@0",
+          Sql.Builder.Append(SelectFromTranslationQueue).Append("WHERE Status<>@0", ModuleConstants.DeletedStatus).Append("AND ItemId=@0",
             itemId.ToString()));
     }
 
@@ -388,7 +389,7 @@ namespace Lanvodex.Connector.Model
     {
       return
         this.db.Query<QueuedItem>(
-          Sql.Builder.Append(SelectFromTranslationQueue).Append("WHERE Status<>@0", "Deleted").Append("AND ItemId=@0",
+          Sql.Builder.Append(SelectFromTranslationQueue).Append("WHERE Status<>@0", ModuleConstants.DeletedStatus).Append("AND ItemId=@0",
                                                                                                       itemId.ToString()).
             Append("AND SourceLanguage=@0", sourceLanguage));
     }
@@ -397,7 +398,7 @@ namespace Lanvodex.Connector.Model
     {
       return
         this.db.Query<QueuedItem>(
-          Sql.Builder.Append(SelectFromTranslationQueue).Append("WHERE Status<>@0", "Deleted").Append("AND ItemId=@0",
+          Sql.Builder.Append(SelectFromTranslationQueue).Append("WHERE Status<>@0", ModuleConstants.DeletedStatus).Append("AND ItemId=@0",
                                                                                                       itemId.ToString()).
             Append("AND SourceLanguage=@0", sourceLanguage).Append("AND TargetLanguage=@0", targetLanguage));
     }
@@ -413,17 +414,17 @@ namespace Lanvodex.Connector.Model
 
     public IEnumerable<QueuedItem> GetWaitingItems()
     {
-      return this.GetItems("Waiting");
+      return this.GetItems(ModuleConstants.WaitingStatus);
     }
 
     public IEnumerable<QueuedItem> GetPushedItems()
     {
-      return this.GetItems("Pushed");
+      return this.GetItems(ModuleConstants.PushedStatus);
     }
 
     public IEnumerable<QueuedItem> GetPulledItems()
     {
-      return this.GetItems("Pulled");
+      return this.GetItems(ModuleConstants.PulledStatus);
     }
 
     private IEnumerable<QueuedItem> GetItems(string status)

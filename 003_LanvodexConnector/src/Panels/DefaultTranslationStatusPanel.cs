@@ -6,7 +6,7 @@ namespace Lanvodex.Connector.Panels
 
   public class DefaultTranslationStatusPanel : CustomRibbonPanel
   {
-    private static readonly SafeDictionary<System.Type, object> DatePanels = new SafeDictionary<System.Type, object>
+    private static readonly SafeDictionary<System.Type, object> StatusPanels = new SafeDictionary<System.Type, object>
     {
       {typeof(RibbonComponentControlBase), new TranslationStatusPanel()},
       {typeof(RibbonPanel), new TranslationStatus()}
@@ -16,7 +16,7 @@ namespace Lanvodex.Connector.Panels
     {
       get
       {
-        return DatePanels;
+        return StatusPanels;
       }
     }
   }

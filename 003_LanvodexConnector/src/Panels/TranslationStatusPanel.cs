@@ -35,9 +35,8 @@ namespace Lanvodex.Connector.Panels
         var itemId = WebUtil.GetQueryString("itemId", string.Empty);
         var lang = Language.Parse(WebUtil.GetQueryString("la", "en"));
 
-        var item = Factory.GetDatabase("master").GetItem(ID.Parse(itemId),
+        return Factory.GetDatabase("master").GetItem(ID.Parse(itemId),
           lang);
-        return item;
       }
     }
 

@@ -6,6 +6,7 @@ using Lanvodex.Connector.Diagnostics;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using Lanvodex.Connector.Security;
+using Lanvodex.Connector.Translation;
 
 namespace Lanvodex.Connector.Shell
 {
@@ -23,7 +24,7 @@ namespace Lanvodex.Connector.Shell
                 return;
             }
 
-            if (!tokenService.ValidateToken(Request["CallbackToken"]))
+            if (!tokenService.ValidateToken(Request[ModuleConstants.CallbackTokenParameter]))
             {
                 Response.StatusCode = 200;
                 return;

@@ -8,6 +8,7 @@ using Sitecore.Data;
 using Sitecore.Data.Fields;
 using Lanvodex.Connector.Diagnostics;
 using Lanvodex.Connector.Model;
+using Lanvodex.Connector.Translation;
 
 namespace Lanvodex.Connector.Transfer
 {
@@ -51,7 +52,7 @@ namespace Lanvodex.Connector.Transfer
             var options = string.Empty;
 
             if (fieldItem != null)
-                options = fieldItem["Localization options"];
+                options = fieldItem[ModuleConstants.LocalizationOptions.FieldName];
 
             if (fieldItem != null)
             {

@@ -134,11 +134,11 @@ namespace Lanvodex.Connector.Transfer
 
                 try
                 {
-                    var localizationOption = fieldDefinition["Localization options"];
+                    var localizationOption = fieldDefinition[ModuleConstants.LocalizationOptions.FieldName];
 
                     bool isTranslatable = profile.TranslatableFields.Contains(field.TypeKey);
 
-                    if (localizationOption == "{E9DE03D9-B3AD-449B-AC94-9F5D1FB55C30}") // Do not Localize
+                    if (localizationOption == ModuleConstants.LocalizationOptions.IgnoreValue) // Do not Localize
                     {
                         continue;
                     }
@@ -153,7 +153,7 @@ namespace Lanvodex.Connector.Transfer
                         continue;
                     }
 
-                    if (!isTranslatable || localizationOption == "{624ED344-08A3-4D89-8537-0BA7B754D2A1}") // Hide when translating
+                    if (!isTranslatable || localizationOption == ModuleConstants.LocalizationOptions.CopyValue) // Hide when translating
                     {
                         targetItem.Fields[field.ID].Value = field.Value;
                     }

@@ -144,11 +144,11 @@ namespace Lanvodex.Connector.Translation
 
         private Item BuildTreeStructure(string path, Item sourceItem)
         {
-            path = path.TrimEnd('/');
+            path = path.TrimEnd(ModuleConstants.ItemPathSeparator);
             var toreturn = db.GetItem(path, sourceItem.Language);
             if (toreturn == null)
             {
-                var parentPath = path.Substring(0, path.LastIndexOf('/'));
+                var parentPath = path.Substring(0, path.LastIndexOf(ModuleConstants.ItemPathSeparator));
                 toreturn = BuildTreeStructure(parentPath, sourceItem.Parent).Add(sourceItem.Name, sourceItem.Template);
             }
             return toreturn;

@@ -5,7 +5,7 @@ using Lanvodex.Api.Authentication;
 
 namespace Lanvodex.Connector.Translation.Authentication {
     public class AuthenticationCache {
-        private const string StatusCacheFormatString = "AuthenticationCache_{0}_{1}";
+        private const string AuthenticationCacheFormatString = "AuthenticationCache_{0}_{1}";
         private const int DefaultCacheTimeout = 600;
         
         private Cache ContextCache {
@@ -16,14 +16,14 @@ namespace Lanvodex.Connector.Translation.Authentication {
 
         public IAuthenticationStrategy GetFromCache(string userIdentifier, string tokenSecret) {
             if (CachingEnabled) {
-                var key = string.Format(StatusCacheFormatString, userIdentifier, tokenSecret);
+                var key = string.Format(AuthenticationCacheFormatString, userIdentifier, tokenSecret);
                 return ContextCache.Get(key) as IAuthenticationStrategy;
             }
             return null;
         }
 
         public void AddToCache(IAuthenticationStrategy auth, string userIdentifier, string tokenSecret) {
-            var key = string.Format(StatusCacheFormatString, userIdentifier, tokenSecret);
+            var key = string.Format(AuthenticationCacheFormatString, userIdentifier, tokenSecret);
             var absoluteExpiration = DateTime.UtcNow.AddMinutes(DefaultCacheTimeout);
             ContextCache.Add(key, auth, null, absoluteExpiration, Cache.NoSlidingExpiration, CacheItemPriority.Normal, null);
         }

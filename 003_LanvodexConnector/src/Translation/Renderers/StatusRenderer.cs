@@ -44,9 +44,9 @@ namespace Lanvodex.Connector.Translation.Renderers {
 
                 if (queuedItem.PercentComplete == 0) {
                     stringBuilder.Append(@"<img src=""/sitecore modules/shell/Lanvodex.Connector/icons/empty.png"" class=""scRibbonToolbarSmallButtonIcon"" title=""{0}"" border=""0"">".FormatWith(Translate.Text("Item is waiting for translation")));
-                } else if (queuedItem.PercentComplete > 0 && queuedItem.PercentComplete < 100) {
+                } else if (queuedItem.PercentComplete > 0 && queuedItem.PercentComplete < ModuleConstants.TranslationComplete) {
                     stringBuilder.Append(@"<img src=""/sitecore modules/shell/Lanvodex.Connector/icons/average.png"" class=""scRibbonToolbarSmallButtonIcon"" title=""{0}"" border=""0"">".FormatWith(Translate.Text("Translation is in progress")));
-                } else if (queuedItem.PercentComplete >= 100) {
+                } else if (queuedItem.PercentComplete >= ModuleConstants.TranslationComplete) {
                     stringBuilder.Append(@"<img src=""/sitecore modules/shell/Lanvodex.Connector/icons/full.png"" class=""scRibbonToolbarSmallButtonIcon"" title=""{0}"" border=""0"">".FormatWith(Translate.Text("Item is translated")));
                 }
             }
@@ -99,13 +99,12 @@ namespace Lanvodex.Connector.Translation.Renderers {
 
         public static void RenderTitle(Language language, StringBuilder stringBuilder, IEnumerable<QueuedItem> queuedItems) {
             stringBuilder.Append("<td nowrap width=16>");
-            const string SitecoreIconPath = "/~/icon/" ;
 
             var languageIcon = language.GetIcon(Factory.GetDatabase("master"));
             if (queuedItems.Any()) {
-                stringBuilder.Append(@"<img src=""{0}{1}"" style=""width:16px; height:16px;margin-right: 4px;"" class=""scRibbonToolbarSmallButtonIcon"" border=""0"">".FormatWith(SitecoreIconPath, languageIcon));
+                stringBuilder.Append(@"<img src=""{0}{1}"" style=""width:16px; height:16px;margin-right: 4px;"" class=""scRibbonToolbarSmallButtonIcon"" border=""0"">".FormatWith(ModuleConstants.IconUrlPrefix, languageIcon));
             } else {
-                stringBuilder.Append(@"<img src=""{0}{1}"" style=""border-bottom: solid 3px transparent; opacity: 0.3;width:16px; height:16px;margin-right: 4px;"" class=""scRibbonToolbarSmallButtonIcon"" border=""0"">".FormatWith(SitecoreIconPath, languageIcon));
+                stringBuilder.Append(@"<img src=""{0}{1}"" style=""border-bottom: solid 3px transparent; opacity: 0.3;width:16px; height:16px;margin-right: 4px;"" class=""scRibbonToolbarSmallButtonIcon"" border=""0"">".FormatWith(ModuleConstants.IconUrlPrefix, languageIcon));
             }
             stringBuilder.Append("</td>");
 

@@ -36,8 +36,7 @@ namespace Lanvodex.Connector.Translation.Status
             {
                 var sitecoreCacheKey = string.Format(StatusCacheFormatString, item.ItemId, item.MediaContent);
                 var cached = ContextCache.Get(sitecoreCacheKey);
-                var typed = cached as FileStatus;
-                return typed;
+                return cached as FileStatus;
             }
 
             return null;

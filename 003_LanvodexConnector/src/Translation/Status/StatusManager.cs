@@ -156,19 +156,19 @@ namespace Lanvodex.Connector.Translation.Status {
 
         public virtual int GetPercentComplete(FileStatusItem status) {
             if (status.authorizedStringCount + status.completedStringCount == 0) {
-                return status.totalStringCount - status.excludedStringCount == 0 ? 100 : 0;
+                return status.totalStringCount - status.excludedStringCount == 0 ? ModuleConstants.TranslationComplete : 0;
             }
-            return status.authorizedStringCount == 0 ? 100 : Convert.ToInt32((float)status.completedStringCount / (float)(status.completedStringCount + status.authorizedStringCount) * 100);
+            return status.authorizedStringCount == 0 ? ModuleConstants.TranslationComplete : Convert.ToInt32((float)status.completedStringCount / (float)(status.completedStringCount + status.authorizedStringCount) * 100);
         }
 
         static readonly Dictionary<string, string> statusTitles = new Dictionary<string, string>();
         public static string GetStatus(QueuedItem item) {
             lock (statusTitles) {
                 if (!statusTitles.Any()) {
-                    statusTitles.Add("Waiting", "New");
-                    statusTitles.Add("Pushed", "In Progress");
-                    statusTitles.Add("Failed", "Failed");
-                    statusTitles.Add("Pulled", "Completed");
+                    statusTitles.Add(ModuleConstants.WaitingStatus, "New");
+                    statusTitles.Add(ModuleConstants.PushedStatus, "In Progress");
+                    statusTitles.Add(ModuleConstants.FailedStatus, "Failed");
+                    statusTitles.Add(ModuleConstants.PulledStatus, "Completed");
                 }
             }
 

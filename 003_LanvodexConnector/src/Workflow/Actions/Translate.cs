@@ -40,7 +40,7 @@ namespace Lanvodex.Connector.Workflow.Actions
         public void Process(WorkflowPipelineArgs args)
         {
             Item item = args.DataItem;
-            Item configuration = ((CustomItemBase)args.ProcessorItem).InnerItem;
+            Item configuration = args.ProcessorItem.InnerItem;
             TranslationProfile profile = (new ProfileService()).GetProfile(item);
             if (profile == null)
             {
@@ -52,20 +52,20 @@ namespace Lanvodex.Connector.Workflow.Actions
                 LanvodexLogger.Log.Debug($"Workflow Action translation cancelled as the item language is not in the source language: itemPath=\"{item.Paths.FullPath}\", itemID=\"{item.ID}\"");
                 return;
             }
-            string jobName = ((BaseItem)configuration)[JobFieldName];
-            List<Language> targetLanguages = ((MultilistField)((BaseItem)configuration).Fields[LanguagesFieldName]).GetItems().Select(x => LanguageManager.GetLanguage(x.Name)).Where(l => profile.Locales.Any(y => y.Name == l.Name)).ToList();
+            string jobName = configuration[JobFieldName];
+            List<Language> targetLanguages = ((MultilistField)configuration.Fields[LanguagesFieldName]).GetItems().Select(x => LanguageManager.GetLanguage(x.Name)).Where(l => profile.Locales.Any(y => y.Name == l.Name)).ToList();
             Language sourceLanguage = LanguageManager.GetLanguage(profile.SourceLanguage);
             string languagesString = string.Join(", ", targetLanguages.Select(p => p.CultureInfo.DisplayName).ToArray());
             TranslationPipelineArgs = new QueueTranslationContext(new List<string> { item.ID.ToString() }, sourceLanguage, targetLanguages, new List<QueuedItem>());
             LanvodexLogger.Log.Info($"Workflow Action translation: submitting itemPath=\"{item.Paths.FullPath}\", itemID=\"{item.ID}\", sitecore locales=\"{languagesString}\", Profile=\"{profile.Name}\"");
             ProcessQueueDelegate asyncCall = new ProcessQueueDelegate(ProcessQueue);
-            List<Job> list = new JobApiClient(profile.GetAuthClient(), profile.ProjectId).Get(jobName);
-            if (!list.Any())
+            List<Job> jobs = new JobApiClient(profile.GetAuthClient(), profile.ProjectId).Get(jobName);
+            if (!jobs.Any())
             {
                 LanvodexLogger.Log.Debug($"Workflow Action translation cancelled as the job could not be found: itemPath=\"{item.Paths.FullPath}\", itemID=\"{item.ID}\", jobName\"{jobName}\"");
                 return;
             }
-            asyncCall.BeginInvoke(profile, list.First(), /* authorizeJob */ false, result =>
+            asyncCall.BeginInvoke(profile, jobs.First(), /* authorizeJob */ false, result =>
             {
                 try
                 {

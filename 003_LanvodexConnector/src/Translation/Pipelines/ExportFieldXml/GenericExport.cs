@@ -22,7 +22,6 @@ namespace Lanvodex.Connector.Translation.Pipelines.ExportFieldXml
 
         public void Process(ExportFieldXmlArgs args)
         {
-            const string phraseNoHtl = "{80AA53B3-D200-41DB-946C-EECB54AB50A6}";
             
             XmlTextWriter writer = args.Writer;
             Item item = args.SourceItem;
@@ -33,16 +32,16 @@ namespace Lanvodex.Connector.Translation.Pipelines.ExportFieldXml
             writer.WriteAttributeString("path", string.Empty, item.Paths.Path);
             writer.WriteAttributeString("key", string.Empty, item.Name);
             writer.WriteAttributeString("itemid", string.Empty, item.ID.ToString());
-            writer.WriteAttributeString("fieldid", string.Empty, field.ID.ToString());
+            writer.WriteAttributeString(ModuleConstants.FieldIdAttribute, string.Empty, field.ID.ToString());
             writer.WriteAttributeString("fieldname", string.Empty, field.Name);
             writer.WriteAttributeString("updated", string.Empty, DateUtil.ToIsoDate(item.Statistics.Updated));
 
             // Options equal to this ID put the value in a txt element; any other value, empty
             // included, puts it in html. This matches the paths declared in the file header.
-            if (options == phraseNoHtl)
-                writer.WriteStartElement("txt", string.Empty);
+            if (options == ModuleConstants.LocalizationOptions.TranslateAsText)
+                writer.WriteStartElement(ModuleConstants.TextTag, string.Empty);
             else
-                writer.WriteStartElement("html", string.Empty);
+                writer.WriteStartElement(ModuleConstants.HtmlTag, string.Empty);
 
             // Strips disallowed characters first, because XML parsers reject them even inside
             // CDATA.

@@ -65,7 +65,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.ExportItemXml
 
             // Passed on unchanged; GenericExport uses it to choose between a txt and an html
             // element.
-            string options = fieldItem["Localization options"];
+            string options = fieldItem[ModuleConstants.LocalizationOptions.FieldName];
 
             ExportFieldXmlArgs args = new ExportFieldXmlArgs()
             {

@@ -95,25 +95,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.GetContentEditorWarnings
             // Uses Prototype.js to find each completion cell, skip cells that were rendered empty,
             // and ask Status.ashx for the percent complete. The random salt makes every URL
             // unique, so the browser does not reuse a cached answer.
-            status.Append("<script type=\"text/javascript\">\n"
-                + "        $$('.lanvodexCompletion').each(function(item) {\n"
-                + "            var itemId = item.readAttribute('itemId');\n"
-                + "            var targetLanguage = item.readAttribute('targetLanguage');\n"
-                + "            if(item.innerHTML == '')\n"
-                + "            {\n"
-                + "                return;\n"
-                + "            }\n"
-                + "\n"
-                + "            new Ajax.Request('/sitecore%20modules/shell/Lanvodex.Connector/Status.ashx?itemId=' + itemId + '&targetLanguage=' + targetLanguage + '&salt=' + Math.random().toString(36), {\n"
-                + "              method:'get',\n"
-                + "              requestHeaders: {Accept: 'application/json'},\n"
-                + "              onSuccess: function(transport){\n"
-                + "                var json = transport.responseText.evalJSON(true);\n"
-                + "                item.innerHTML = json.complete + '%';\n"
-                + "              }\n"
-                + "          });\n"
-                + "        });\n"
-                + "        </script>");
+            status.Append(StatusRenderer.AjaxUpdateScript);
 
             message += status.ToString();
 

@@ -35,28 +35,28 @@ namespace Lanvodex.Connector.Translation.Pipelines.GetMediaStream
                 }
 
                 using (zippedStream)
-                using (var language = (Bitmap)Image.FromStream(zippedStream))
+                using (var icon = (Bitmap)Image.FromStream(zippedStream))
                 {
                     if (args.Options.CustomOptions[DisabledParameter] != null)
                     {
-                        for (int i = 0; i < language.Width; i++)
+                        for (int i = 0; i < icon.Width; i++)
                         {
-                            for (int j = 0; j < language.Height; j++)
+                            for (int j = 0; j < icon.Height; j++)
                             {
-                                Color pixel = language.GetPixel(i, j);
+                                Color pixel = icon.GetPixel(i, j);
                                 // Weighted channel sum: R=100, G=200, B=50 gives 30 + 118 + 5.5 =
                                 // 153.5, which the cast truncates to 153.
                                 int grey = (int)((pixel.R * 0.30) + (pixel.G * 0.59) + (pixel.B * 0.11));
                                 // Keeping the original alpha preserves the icon's transparent edges.
                                 Color greyPixel = Color.FromArgb(pixel.A, grey, grey, grey);
 
-                                language.SetPixel(i, j, greyPixel);
+                                icon.SetPixel(i, j, greyPixel);
                             }
                         }
                     }
 
                     MemoryStream iconStream = new MemoryStream();
-                    language.Save(iconStream, ImageFormat.Png);
+                    icon.Save(iconStream, ImageFormat.Png);
 
                     args.OutputStream = new MediaStream(iconStream, IconExtension, args.MediaData.MediaItem);
                 }

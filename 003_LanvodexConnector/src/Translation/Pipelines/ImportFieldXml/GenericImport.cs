@@ -8,7 +8,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.ImportFieldXml
     {
       foreach(XmlNode node in args.Nodes)
       {
-        if (node.Attributes == null || node.NodeType != XmlNodeType.Element || args.FieldId != node.Attributes["fieldid"].Value) continue;
+        if (node.Attributes == null || node.NodeType != XmlNodeType.Element || args.FieldId != node.Attributes[ModuleConstants.FieldIdAttribute].Value) continue;
         args.FieldValue = node.InnerText.Trim();
         return;
       }

@@ -22,7 +22,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.ImportItemXml
       {
         if (node.Attributes == null || node.NodeType != XmlNodeType.Element) continue;
 
-        var importFieldXmlArgs = GetFieldValue(node.Attributes["fieldid"].Value, args.Nodes, args.Language);
+        var importFieldXmlArgs = GetFieldValue(node.Attributes[ModuleConstants.FieldIdAttribute].Value, args.Nodes, args.Language);
 
         result.Add(importFieldXmlArgs.FieldId, importFieldXmlArgs.FieldValue);
       }

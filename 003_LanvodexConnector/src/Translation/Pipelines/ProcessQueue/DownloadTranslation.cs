@@ -45,7 +45,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.ProcessQueue
 
       try
       {
-        if (item.PercentComplete < 100)
+        if (item.PercentComplete < ModuleConstants.TranslationComplete)
         {
           return false;
         }
@@ -55,7 +55,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.ProcessQueue
           LanvodexLogger.Log.Info(string.Format("Received 0 words for uploaded file '{0}'", item.FileUri));
         }
 
-        var downloader = new DownloadService("Schedule");
+        var downloader = new DownloadService(ModuleConstants.CallingContext.Schedule);
         if (item.MediaContent)
         {
           var sourceLanguage = LanguageManager.GetLanguage(item.SourceLanguage);

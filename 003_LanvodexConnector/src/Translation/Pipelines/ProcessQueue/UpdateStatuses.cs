@@ -25,7 +25,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.ProcessQueue
       var smartThreadPool = new SmartThreadPool();
       smartThreadPool.SetMaxThreads();
       var taskCompleted = new List<IWaitableResult>();
-      var queueManager = new StatusManager();
+      var statusManager = new StatusManager();
 
       LanvodexLogger.Log.Info("Start checking translation progress");
 
@@ -39,7 +39,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.ProcessQueue
       var groupedItems = pushedItems.GroupBy(x => x.FileUri);
       foreach (var items in groupedItems)
       {
-        taskCompleted.Add(smartThreadPool.QueueWorkItem(queueManager.UpdateStatus, items));
+        taskCompleted.Add(smartThreadPool.QueueWorkItem(statusManager.UpdateStatus, items));
       }
 
       SmartThreadPool.WaitAll(taskCompleted.ToArray());

@@ -171,7 +171,7 @@ namespace Lanvodex.Connector.Translation.Pipelines.UploadTranslation
         .Select(x => profile.GetLanvodexLocale(x))
         .Distinct();
 
-      var targetLocales = string.Join(",", locales);
+      var targetLocales = string.Join(LocalesSeparator, locales);
 
       AuditTrail.LogInfo("Uploading \"{0}\" to Lanvodex".FormatWith(latestItem.FileUri));
 

@@ -12,7 +12,7 @@ namespace Lanvodex.Connector.sitecore_modules.Shell.Lanvodex.Connector
             if (SecurityManager.AccessAllowed())
             {
                 var items = HttpContext.Current.Request.QueryString["items"];
-                DownloadService downloadService = new DownloadService("Dashboard");
+                DownloadService downloadService = new DownloadService(ModuleConstants.CallingContext.Dashboard);
                 TranslationQueue queue  = new TranslationQueue();
                 
                 ProcessDownload(items, queue, downloadService);

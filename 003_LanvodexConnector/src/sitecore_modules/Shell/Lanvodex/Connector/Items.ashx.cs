@@ -91,11 +91,11 @@ namespace Lanvodex.Connector.sitecore_modules.Shell.Lanvodex.Connector
       var queryUsers = query["submitters[]"];
       var queryStatuses = query["statuses[]"];
       var queryContentTypes = query["contentType[]"];
-      var queryKey = query["path"];
+      var queryPath = query["path"];
 
-      if (!string.IsNullOrEmpty(queryKey))
+      if (!string.IsNullOrEmpty(queryPath))
       {
-        search.Path = queryKey;
+        search.Path = queryPath;
       }
       if (!string.IsNullOrEmpty(queryLanguages))
       {

@@ -3,6 +3,7 @@ using System.Linq;
 using Lanvodex.Connector.Extensions;
 using Lanvodex.Connector.Model;
 using Lanvodex.Connector.Security;
+using Lanvodex.Connector.Translation;
 using Lanvodex.Connector.Translation.Profile;
 
 namespace Lanvodex.Connector.sitecore_modules.Shell.Lanvodex.Connector
@@ -32,13 +33,13 @@ namespace Lanvodex.Connector.sitecore_modules.Shell.Lanvodex.Connector
         this.LanguageOptions.Text += string.Format("<option value=\"{0}\">{1}</option>", locale.Name, locale.DisplayName);
       }
 
-      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", "DOWNLOAD", "DOWNLOAD".CapitalizeFirstLetter());
-      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", "UPLOAD", "UPLOAD".CapitalizeFirstLetter());
-      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", "LOCK", "LOCK".CapitalizeFirstLetter());
-      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", "UNLOCK", "UNLOCK".CapitalizeFirstLetter());
-      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", "CANCEL", "CANCEL".CapitalizeFirstLetter());
-      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", "PROFILE_UPDATED", "PROFILE_UPDATED".CapitalizeFirstLetter().ReplaceUnderscoreWithSpace());
-      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", "PROFILE_DELETED", "PROFILE_DELETED".CapitalizeFirstLetter().ReplaceUnderscoreWithSpace());
+      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", ModuleConstants.Audit.Download, ModuleConstants.Audit.Download.CapitalizeFirstLetter());
+      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", ModuleConstants.Audit.Upload, ModuleConstants.Audit.Upload.CapitalizeFirstLetter());
+      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", ModuleConstants.Audit.Lock, ModuleConstants.Audit.Lock.CapitalizeFirstLetter());
+      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", ModuleConstants.Audit.Unlock, ModuleConstants.Audit.Unlock.CapitalizeFirstLetter());
+      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", ModuleConstants.Audit.Cancel, ModuleConstants.Audit.Cancel.CapitalizeFirstLetter());
+      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", ModuleConstants.Audit.ProfileUpdated, ModuleConstants.Audit.ProfileUpdated.CapitalizeFirstLetter().ReplaceUnderscoreWithSpace());
+      this.EventTypes.Text += string.Format("<option value=\"{0}\">{1}</option>", ModuleConstants.Audit.ProfileDeleted, ModuleConstants.Audit.ProfileDeleted.CapitalizeFirstLetter().ReplaceUnderscoreWithSpace());
     }
   }
 }
