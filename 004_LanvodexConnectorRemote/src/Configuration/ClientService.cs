@@ -111,8 +111,8 @@ namespace Lanvodex.Connector.Remote.Configuration
         public void DisconnectClients() { 
             lock(connectedClients) { 
                 LanvodexLogger.Log.Info("Disconnecting all Remote clients (called before re-initializing the entire collection).");
-                foreach(var client in connectedClients){ 
-                    client.Value.Disconnect();
+                foreach(var connection in connectedClients){ 
+                    connection.Value.Disconnect();
                 }
                 connectedClients.Clear();
             }
@@ -121,9 +121,9 @@ namespace Lanvodex.Connector.Remote.Configuration
         public void DisconnectClient(RemoteClient client) { 
             lock(connectedClients) { 
                 LanvodexLogger.Log.Info($"Disconnecting remote client projectId={client.ProjectId}");
-                foreach(var remoteClient in connectedClients){ 
-                    if (remoteClient.Key.ProjectId == client.ProjectId){ 
-                        remoteClient.Value.Disconnect();
+                foreach(var connection in connectedClients){ 
+                    if (connection.Key.ProjectId == client.ProjectId){ 
+                        connection.Value.Disconnect();
                     }
                 }
                 connectedClients.Remove(client);
@@ -132,8 +132,8 @@ namespace Lanvodex.Connector.Remote.Configuration
 
         public ConnectionStatus GetConnectionStatus(RemoteClient remoteClient) {
             lock (connectedClients) {
-                foreach (var client in connectedClients) {
-                    if (client.Key.ProjectId == remoteClient.ProjectId) {
+                foreach (var connection in connectedClients) {
+                    if (connection.Key.ProjectId == remoteClient.ProjectId) {
                         return ConnectionStatus.Connected;
                     }
                 }

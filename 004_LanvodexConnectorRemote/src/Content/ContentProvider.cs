@@ -17,6 +17,7 @@ using Sitecore.StringExtensions;
 using Lanvodex.Cms.Sdk.Model;
 using Lanvodex.Connector.Extensions;
 using Lanvodex.Connector.Model;
+using Lanvodex.Connector.Remote.Model;
 using Lanvodex.Connector.Remote.Pipelines.GetItemForContext;
 using Lanvodex.Connector.Remote.Settings;
 using Lanvodex.Connector.Translation;
@@ -58,9 +59,7 @@ namespace Lanvodex.Connector.Remote.Content
 			{
 				var urlOptions = LinkManager.GetDefaultUrlOptions();
 
-				var url = LinkManager.GetItemUrl(sourceItem, urlOptions);
-
-				return url;
+				return LinkManager.GetItemUrl(sourceItem, urlOptions);
 			}
 		}
 
@@ -124,7 +123,7 @@ namespace Lanvodex.Connector.Remote.Content
             var settings = new ModuleSettings();
 			if (!Uri.TryCreate(Uri.UnescapeDataString(resourceUrl), UriKind.Absolute, out url) || resourceUrl.StartsWith("/"))
 			{
-				url = new Uri(string.Format("{0}{1}", settings.ServerUrl, Uri.UnescapeDataString(resourceUrl)));
+				url = new Uri(string.Format(RemoteConstants.ResourceFormat, settings.ServerUrl, Uri.UnescapeDataString(resourceUrl)));
 			}
 
 			Uri serverUri;
@@ -149,7 +148,7 @@ namespace Lanvodex.Connector.Remote.Content
 			queryParameters["sc_itemid"] = itemId;
 			queryParameters["sc_lang"] = sourceLanguage;
 			queryParameters["sc_version"] = itemVersion;
-			queryParameters["sl_impr"] = impersonationToken;
+			queryParameters[RemoteConstants.ImpersonationTokenQueryString] = impersonationToken;
 
 			// apply custom query string
 			if (!string.IsNullOrEmpty(customQueryString))
@@ -157,18 +156,18 @@ namespace Lanvodex.Connector.Remote.Content
                 LanvodexLogger.Log.Debug($"Remote: applying custom query string: {customQueryString}");
 
 			    var customParams = HttpUtility.ParseQueryString(customQueryString);
-				foreach(var param in customParams)
+				foreach(string param in customParams)
 				{
-					if (!string.IsNullOrEmpty((string)param))
+					if (!string.IsNullOrEmpty(param))
 					{
 						// alert if trying to override a reserved param and skip it
-						if (queryParameters[(string)param] != null)
+						if (queryParameters[param] != null)
 						{
                             LanvodexLogger.Log.Warn($"Remote: custom query string attempts to override reserved parameter '{param}' - skipping");
 							continue;
 						}
 
-						queryParameters[(string)param] = customParams[(string)param];
+						queryParameters[param] = customParams[param];
 					}
 				}
 			}

@@ -1,5 +1,6 @@
 using Lanvodex.Api.Authentication;
 using Lanvodex.Connector.Model;
+using Lanvodex.Connector.Translation;
 using Sitecore.Data.Items;
 
 namespace Lanvodex.Connector.Remote.Model
@@ -8,23 +9,23 @@ namespace Lanvodex.Connector.Remote.Model
     {
         public RemoteClient(Item item)
         {
-            var authStrategy = new AuthApiClient(item["User Identifier"], item["Token Secret"]) 
+            var authClient = new AuthApiClient(item[ModuleConstants.UserIdentifierSetting], item[ModuleConstants.TokenSecretSetting]) 
             {
-                ApiGatewayUrl = item["Api Url"] 
+                ApiGatewayUrl = item[ModuleConstants.ApiUrlSetting] 
             };
 
-            this.Auth = new OAuthAuthenticationStrategy(authStrategy);
-            this.ProjectId = item["Project Id"];
+            this.Auth = new OAuthAuthenticationStrategy(authClient);
+            this.ProjectId = item[ModuleConstants.ProjectIdSetting];
         }
 
         public RemoteClient(TranslationProfile profile)
         {
-            var authStrategy = new AuthApiClient(profile.UserIdentifier, profile.TokenSecret)
+            var authClient = new AuthApiClient(profile.UserIdentifier, profile.TokenSecret)
             {
                 ApiGatewayUrl = profile.ApiUrl
             };
 
-            this.Auth = new OAuthAuthenticationStrategy(authStrategy);
+            this.Auth = new OAuthAuthenticationStrategy(authClient);
             this.ProjectId = profile.ProjectId;
         }
 

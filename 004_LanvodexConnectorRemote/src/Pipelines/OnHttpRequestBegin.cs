@@ -17,7 +17,7 @@ namespace Lanvodex.Connector.Remote.Pipelines
 	{
 		public void Process(HttpRequestArgs args)
 		{
-			var impersonationToken = HttpContext.Current.Request.QueryString["sl_impr"];
+			var impersonationToken = HttpContext.Current.Request.QueryString[RemoteConstants.ImpersonationTokenQueryString];
 
 			if (string.IsNullOrEmpty(impersonationToken) || 
 				!string.Equals(AccessTokenProvider.ImpersonationToken.ToString(), impersonationToken))

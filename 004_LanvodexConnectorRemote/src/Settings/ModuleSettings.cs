@@ -1,6 +1,5 @@
 using Sitecore.Configuration;
 using Sitecore.Data.Items;
-using MainUtilExtensions = Sitecore.MainUtil;
 using Sitecore.SecurityModel;
 using Sitecore.Data;
 using Sitecore.Diagnostics;
@@ -59,7 +58,7 @@ namespace Lanvodex.Connector.Remote.Settings
 					return false;
 				}
 
-				return MainUtilExtensions.GetBool(this.settingsItem["Enabled"], false);
+				return Sitecore.MainUtil.GetBool(this.settingsItem["Enabled"], false);
 			}
 		}
 
@@ -139,7 +138,7 @@ namespace Lanvodex.Connector.Remote.Settings
 					return false;
 				}
 
-				return MainUtilExtensions.GetBool(this.settingsItem["Disable SSL certificate validation"], false);
+				return Sitecore.MainUtil.GetBool(this.settingsItem["Disable SSL certificate validation"], false);
 			}
 		}
 	}
